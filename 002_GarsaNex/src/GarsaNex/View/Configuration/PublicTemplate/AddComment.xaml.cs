@@ -1,0 +1,46 @@
+using System.Linq.Expressions;
+using System.Windows.Controls;
+using System.Management;
+using System.Security;
+using System.Security.Principal;
+using System.Windows;
+using Microsoft.Win32;
+using Microsoft.Win32.TaskScheduler;
+using System.Net.Mail;
+using System.Net.Mime;
+using System.Configuration;
+using System.IO.Compression;
+using Ionic.Zlib;
+using Ionic.Zip;
+using MD5Core = GarsaNex.Utilities.Common.DataTools.MD5Core;
+using CommonUtility = GarsaNex.Utilities.CommonUtility;
+using GarsaNex.Entity;
+using GarsaNex.Resources.Language;
+using GarsaNex.Model;
+using GarsaNex.Utilities.Common.LogTools;
+using GarsaNex.Utilities.Download.PublicTemplate;
+using GarsaNex.Utilities.Download;
+using GarsaNex.Test;
+using GarsaNex.Utilities.Common.DataTools;
+using GarsaNex.View.Configuration;
+using GarsaNex.ViewModel.PublicTemplateViewModel;
+using GarsaNex.Utilities.Common.ViewManage;
+using GarsaNex.Utilities.Upload.PublicTemplate;
+
+namespace GarsaNex.View.Configuration.PublicTemplate
+{
+    /// <summary>
+    /// AddComment.xaml 的交互逻辑
+    /// </summary>
+    public partial class AddComment : System.Windows.Window
+    {
+        /// <summary>
+        /// Window for entering a comment identifier in TextBox_CommentId. The code-behind only
+        /// loads the XAML, so reading the entered value is left to whoever opens the window.
+        /// </summary>
+        public AddComment()
+        {
+            InitializeComponent();
+        }
+    }
+}
