@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Xml;
 using GarsaNex.DAL;
 using GarsaNex.Model;
+using AnalyzeModel = GarsaNex.Model.AnalyzeModel;
 
 namespace GarsaNex.BAL
 {

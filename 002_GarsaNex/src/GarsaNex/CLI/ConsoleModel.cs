@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
-using OSOT.AppIndependence.Common;
 using OSOT.CollectorMechanism;
 using OSOT.CollectorMechanism.Local;
 using OSOT.Common;
-using OSOT.DataInfra.LocalTemplate;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

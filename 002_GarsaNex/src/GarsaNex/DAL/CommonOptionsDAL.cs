@@ -11,7 +11,7 @@ using GarsaNex.Model;
 using GarsaNex.Model.AnalyzeModel;
 using GarsaNex.View.Configuration;
 using GarsaNex.ViewModel.AnalyzeViewModel;
-using static OSOT.Common;
+using OSOT.Common;
 
 namespace GarsaNex.DAL
 {

@@ -9,8 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using GarsaNex.Common;
 using GarsaNex.Model;
-using static GarsaNex.Common.CommonProcedure;
-using static OSOT.Common;
+using OSOT.Common;
 using GarsaNex.View.Configuration;
 using ProgressBar = GarsaNex.View.Configuration.ProgressBar;
 

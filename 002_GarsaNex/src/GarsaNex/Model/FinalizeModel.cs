@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using GarsaNex.DAL;
 using System.ComponentModel;
-using GarsaNex.DataModel;
 
 
 namespace GarsaNex.Model

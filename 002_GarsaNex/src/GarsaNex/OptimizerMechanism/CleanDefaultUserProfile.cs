@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using _Logger = GarsaNex.Common.Logger;
 using GarsaNex.Common;
 
 namespace GarsaNex.OptimizerMechanism

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GarsaNex.Common;
-using _Logger = GarsaNex.Common.Logger;
 
 namespace GarsaNex.OptimizerMechanism
 {
@@ -9,7 +8,7 @@ namespace GarsaNex.OptimizerMechanism
     /// Runs an internal optimizer, named by full type name in the "command" parameter, through
     /// reflection.
     /// </summary>
-    class InternalClassOptimizer : IRegistryOptimizer
+    class InternalClassOptimizer : IOptimizer
     {
         private bool _enable = true;
         public bool Enabled

@@ -251,18 +251,9 @@ namespace GarsaNex.OptimizerMechanism
                             string strActionResult = dtResult[Result.result.ToString()];
                             if (!strActionResult.ToLower().Equals(ResultValue.SUCCESS.ToString().ToLower()))
                             {
-                                // Display the popup to stop the reboot
-                                MessageBoxResult boxResult = System.Windows.MessageBoxResult.No;
-                                MessageBoxResult msgResult
-                                    = MessageBox.Show(
-                                    "The optimization for step \"" + strStepName + "\" has failed. The system reboot has been aborted. Do you want to continue with "
-                                    + "the remaining optimization ?", "Optimization failed",
-                                    System.Windows.MessageBoxButton.YesNo,
-                                    MessageBoxImage.Question, boxResult);
-
                                 // Answering No ends the whole run. Answering Yes skips the reboot
                                 // and resume handling for this step only.
-                                if (MessageBoxResult.No == msgResult)
+                                if (!AskContinueAfterFailedRebootStep(strStepName))
                                 {
                                     break;
                                 }
@@ -305,6 +296,22 @@ namespace GarsaNex.OptimizerMechanism
         }
 
         /// <summary>
+        /// Display the popup to stop the reboot. Kept apart from Exec so that the engine itself
+        /// names no WPF type.
+        /// </summary>
+        private static bool AskContinueAfterFailedRebootStep(string strStepName)
+        {
+            MessageBoxResult boxResult = System.Windows.MessageBoxResult.No;
+            MessageBoxResult msgResult
+                = MessageBox.Show(
+                "The optimization for step \"" + strStepName + "\" has failed. The system reboot has been aborted. Do you want to continue with "
+                + "the remaining optimization ?", "Optimization failed",
+                System.Windows.MessageBoxButton.YesNo,
+                MessageBoxImage.Question, boxResult);
+            return MessageBoxResult.No != msgResult;
+        }
+
+        /// <summary>
         /// Runs the action higher level operation corresponding action
         /// </summary>
         /// <param name="actionNode">action xml node containning action parameters</param>
@@ -337,7 +344,7 @@ namespace GarsaNex.OptimizerMechanism
             {
                 switch (eActionType)
                 {
-                    case ActionType.CysaTia:
+                    case ActionType.VMwareInternalClass:
                         dtParams[RegistryParams.methodName.ToString()] = MethodName.Create.ToString();
                         if (bPerformRollback)
                         {

@@ -18,7 +18,7 @@ namespace GarsaNex.OptimizerMechanism
             // the caller records that step as failed without running it.
             switch (eActionType)
             {
-                case ActionType.CysaTia:
+                case ActionType.VMwareInternalClass:
                     objOptimizer = new InternalClassOptimizer();
                     break;
                 case ActionType.Registry:

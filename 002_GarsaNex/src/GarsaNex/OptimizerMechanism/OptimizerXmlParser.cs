@@ -471,7 +471,7 @@ namespace GarsaNex.OptimizerMechanism
                 bool bResultRequired = bRollback && (ActionType.customRollback.ToString() != actionNode.Name);
                 switch (actType)
                 {
-                    case ActionType.CysaTia:
+                    case ActionType.VMwareInternalClass:
                         GetInternalParams(actionNode, bResultRequired, out argList);
                         break;                   
                     case ActionType.Registry:

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using System.Text;
-using _Logger = GarsaNex.Common.Logger;
 
 
 namespace GarsaNex.OptimizerMechanism

@@ -13,7 +13,7 @@ namespace GarsaNex.OptimizerMechanism
     /// <summary>
     /// Implements the WMI command line optimization functions.
     /// </summary>
-    internal class WmiCommandLineOptimizer : ICommandLineOptimizer, IOptimizer
+    internal class WmiCommandLineOptimizer : IOptimizer
     {
         /// <summary>
         /// ManagementScope object of WMI

@@ -12,7 +12,7 @@ namespace GarsaNex.OptimizerMechanism
     /// failed connection leaves the scope null and every operation then reports the stored
     /// connection error.
     /// </summary>
-    class WmiRegistryOptimizer : IRegistryOptimizer
+    class WmiRegistryOptimizer : IOptimizer
     {
         ManagementScope m_msConnection = null;
         int m_iConnection;

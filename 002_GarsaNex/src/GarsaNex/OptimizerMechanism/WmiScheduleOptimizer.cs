@@ -10,7 +10,7 @@ namespace GarsaNex.OptimizerMechanism
     /// Enables or disables scheduled tasks through the Task Scheduler wrapper, on the local machine
     /// or a named server.
     /// </summary>
-    class WmiScheduleOptimizer : IScheduleOptimizer
+    class WmiScheduleOptimizer : IOptimizer
     {
         TaskService m_tService = null;
 
@@ -23,7 +23,7 @@ namespace GarsaNex.OptimizerMechanism
         {
             // The null arguments use the current credentials. The task service is never disposed
             // by this class.
-            m_tService = new TaskService(strMachineName, null, null, null, false);
+            m_tService = new TaskService(strMachineName, null, null, (string)null, false);
         }
 
         bool ChangeTaskState(string strTaskName, string strState, out int iErrorCode, out string strErrorMessage)

@@ -10,7 +10,7 @@ namespace GarsaNex.OptimizerMechanism
     /// Changes service start modes through Win32_Service over WMI; the scope path is set per
     /// service on each call.
     /// </summary>
-    class WmiServiceOptimizer : IServiceOptimizer
+    class WmiServiceOptimizer : IOptimizer
     {
         ManagementScope m_msConnection = null;
         string m_strMachineName;

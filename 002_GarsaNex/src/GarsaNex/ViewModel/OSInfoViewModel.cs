@@ -1,6 +1,6 @@
 using System.Windows;
 using GarsaNex.ViewModel.Common;
-using GarsaNex.LocalTemplate;
+using GarsaNex.Model;
 
 namespace GarsaNex.ViewModel
 {

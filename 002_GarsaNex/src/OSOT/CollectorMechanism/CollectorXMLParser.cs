@@ -10,6 +10,7 @@ using GarsaNex.Common;
 using GarsaNex.ConditionVerify;
 using GarsaNex.OptimizerMechanism;
 using GarsaNex.ViewModel;
+using AnalyzeViewModel = GarsaNex.ViewModel.AnalyzeViewModel;
 
 namespace OSOT.CollectorMechanism
 {

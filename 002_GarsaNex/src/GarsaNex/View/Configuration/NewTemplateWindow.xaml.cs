@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using GarsaNex.Entities;
-using GarsaNex.UtilityClasses;
 using GarsaNex.ViewModel.AnalyzeViewModel;
 using GarsaNex.ViewModel;
 using MessageBox = System.Windows.MessageBox;

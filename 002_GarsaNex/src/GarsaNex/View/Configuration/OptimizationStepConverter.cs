@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
-using GarsaNex.Services;
 using GarsaNex.ViewModel;
 using GarsaNex.ViewModel.AnalyzeViewModel;
-using GarsaNex.Entities;
-using GarsaNex.Windows.Configuration;
 using System.Windows.Forms;
 using System.Windows;
 using GarsaNex.View.Configuration;

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Data;
 using System.Globalization;
 using GarsaNex.Model;
-using GarsaNex.OSOT.CollectorMechanism;
+using OSOT.CollectorMechanism;
 
 namespace GarsaNex.View.Configuration
 {

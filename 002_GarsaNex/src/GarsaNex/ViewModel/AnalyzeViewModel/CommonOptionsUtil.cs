@@ -9,7 +9,6 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using OSOT.CollectorMechanism;
 using OSOT.CollectorMechanism.Local;
-using GarsaNex.View.AnalyzeView;
 
 using GarsaNex.Model;
 using GarsaNex.Model.AnalyzeModel;

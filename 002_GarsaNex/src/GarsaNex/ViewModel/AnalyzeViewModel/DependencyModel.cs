@@ -1,9 +1,5 @@
 using System;
 using System.ComponentModel;
-using GarsaNex.Entities.Constants;
-using GarsaNex.OptionTemplate.Template;
-using GarsaNex.Properties;
-using GarsaNex.Utilities.Common;
 
 namespace GarsaNex.ViewModel.AnalyzeViewModel
 {

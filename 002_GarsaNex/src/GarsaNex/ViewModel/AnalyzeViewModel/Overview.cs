@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using GarsaNex.Services;
 
 namespace GarsaNex.ViewModel.AnalyzeViewModel
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using GarsaNex.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using OSOT.CollectorMechanism.Remote;
-using _Logger = OSOT.Logging;
 using _Common = GarsaNex.Common;
 
 using OSOT;

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using Microsoft.Win32;
 using OSOT.CollectorMechanism.Remote;
-using _Logger = OSOT.Logging;
 using _Common = GarsaNex.Common;
 
 using OSOT;
@@ -64,8 +63,6 @@ namespace OSOT.CollectorMechanism.Remote
         /// </summary>
         public bool _isConnected = false;
 
-        [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        private static extern int RegLoadKey(uint hKey, string lpSubKey, string lpFile);
         [DllImport("advapi32.dll")]
         public static extern int LogonUser(
         string lpszUserName,
@@ -87,8 +84,6 @@ namespace OSOT.CollectorMechanism.Remote
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern bool CloseHandle(IntPtr handle);
-        [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        private static extern int RegUnLoadKey(uint hKey, string lpSubKey);
         /// <summary>
         /// Local connection. No credentials are set, so WMI uses the caller's identity.
         /// </summary>
@@ -146,75 +141,7 @@ namespace OSOT.CollectorMechanism.Remote
 
 
         /// <summary>
-        /// Maps a root name, short or long form and in any case, to its RegistryHive value. Unknown
-        /// names leave 0, which SplitRegKey treats as failure.
-        /// </summary>
-        void RegkeyNameToRegKeyType(string strKeyName, out uint uiRegKeyType)
-        {
-            uiRegKeyType = 0;
-
-            switch (strKeyName.ToUpper())
-            {
-                case "HKU":
-                case "HKEY_USERS":
-                    uiRegKeyType = (UInt32)RegistryHive.Users;
-                    break;
-
-                case "HKCR":
-                case "HKEY_CLASSES_ROOT":
-                    uiRegKeyType = (UInt32)RegistryHive.ClassesRoot;
-                    break;
-
-                case "HKCC":
-                case "HKEY_CURRENT_CONFIG":
-                    uiRegKeyType = (UInt32)RegistryHive.CurrentConfig;
-                    break;
-
-                case "HKCU":
-                case "HKEY_CURRENT_USER":
-                    uiRegKeyType = (UInt32)RegistryHive.CurrentUser;
-                    break;
-
-                case "HKLM":
-                case "HKEY_LOCAL_MACHINE":
-                    uiRegKeyType = (UInt32)RegistryHive.LocalMachine;
-                    break;
-
-            }
-        }
-
-        /// <summary>
-        /// Splits "HKLM\Software\X" into LocalMachine and "Software\X". Returns false when there is
-        /// no backslash, when the root is unknown, or when nothing follows the first backslash.
-        /// </summary>
-        bool SplitRegKey(string strRootKey, out uint uiHkeyType, out string strKey)
-        {
-            bool retVal = false;
-            uiHkeyType = 0;
-            strKey = null;
-
-            // Preset so that a path without a backslash still reports Users alongside false.
-            uiHkeyType = (uint)RegistryHive.Users;
-
-            int iIndex = strRootKey.IndexOf("\\");
-            if (-1 != iIndex)
-            {
-                string strRoot = strRootKey.Substring(0, iIndex);
-                RegkeyNameToRegKeyType(strRoot, out uiHkeyType);
-                if (0 != uiHkeyType)
-                {
-                    strKey = strRootKey.Substring(iIndex + 1);
-                    retVal = (null != strKey && 0 != strKey.Length) ? true : false;
-                }
-            }
-
-            _Logger.Logger.Write(_Logger.LogLevel.Debug, String.Format("Splitting Registry Key Root key: {0}, Key type: {1}, Key: {2}", strRootKey, uiHkeyType, strKey));
-            return retVal;
-
-        }
-
-        /// <summary>
-        /// Inverse of RegkeyNameToRegKeyType. Any other value maps to PerformanceData.
+        /// Inverse of the root-name mapping in RegistryHelper. Any other value maps to PerformanceData.
         /// </summary>
         void HkeyTypeToRegHive(UInt32 uiHkeyType, out Microsoft.Win32.RegistryHive rhOut)
         {
@@ -398,7 +325,7 @@ namespace OSOT.CollectorMechanism.Remote
                             // RegLoadKey returns its error code directly, 0 on success. A nonzero
                             // result is logged and thrown, and the catch below turns it into
                             // errorCode -1 with the message in strResult.
-                            long result = RegLoadKey((UInt32)pHkeySubkeyParent.ToInt32(), subKeyPath, resolvedFilePath);
+                            long result = _Common.RegistryHelper.RegLoadKey((UInt32)pHkeySubkeyParent.ToInt32(), subKeyPath, resolvedFilePath);
                             if (0 != result)
                             {
                                 int ept_lastError = Marshal.GetLastWin32Error();
@@ -465,7 +392,7 @@ namespace OSOT.CollectorMechanism.Remote
                 uint hkeyType;
                 string subKey;
 
-                if (!SplitRegKey(subKeyPath, out hkeyType, out subKey))
+                if (!_Common.RegistryHelper.Instance.SplitRegKey(subKeyPath, out hkeyType, out subKey))
                 {
                     errorCode = -1;
                     strResult = "[Error-> Registry Collection Module] Invalid registry Key " + subKeyPath + ". Please check the input parameters.";
@@ -535,7 +462,7 @@ namespace OSOT.CollectorMechanism.Remote
 
                             }
 
-                            long result = RegUnLoadKey((UInt32)pHkeySubkeyParent.ToInt32(), subKeyPath);
+                            long result = _Common.RegistryHelper.RegUnLoadKey((UInt32)pHkeySubkeyParent.ToInt32(), subKeyPath);
                             if (0 != result)
                             {
                                 int ept_lastError = Marshal.GetLastWin32Error();
@@ -580,7 +507,7 @@ namespace OSOT.CollectorMechanism.Remote
                 uint hkeyType;
                 string subKey;
 
-                if (!SplitRegKey(subKeyPath, out hkeyType, out subKey))
+                if (!_Common.RegistryHelper.Instance.SplitRegKey(subKeyPath, out hkeyType, out subKey))
                 {
                     errorCode = -1;
                     strResult = "[Error-> Registry Collection Module] Invalid registry Key " + subKeyPath + ". Please check the input parameters.";

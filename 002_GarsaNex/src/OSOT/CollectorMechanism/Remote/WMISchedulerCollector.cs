@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using _Logger = OSOT.Logging;
 using _Common = GarsaNex.Common;
 
 using Microsoft.Win32.TaskScheduler;
