@@ -356,6 +356,13 @@ namespace GarsaNex
             Redirect();
             bool result = CmdOptions.Parse(args);
 
+            // A relaunch after reboot restores the interrupted run in the window.
+            if (CmdOptions.LaunchGui)
+            {
+                LaunchGui();
+                return;
+            }
+
             try
             {
                 if (result == true)

@@ -14,7 +14,6 @@ using GarsaNex.RestoreMechanism;
 using GarsaNex.LocalTemplate;
 using GarsaNex.Common;
 using GarsaNex.CLI;
-using GarsaNex.Services;
 using OSOT.CloudTemplate;
 using System.ComponentModel;
 using System.Windows.Forms;

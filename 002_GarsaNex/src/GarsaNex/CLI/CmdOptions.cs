@@ -907,6 +907,8 @@ namespace GarsaNex.CLI
                 } 
                 else if (newArg.Equals("--exclude"))
                 {
+                    CommonOptions.BuildInApp.KeepAllBuildInApps = false;
+                    CommonOptions.BuildInApp.RemoveAllBuildInApps = true;
                     i = i + 1;
                     if (i >= args.Length)
                         return false;

@@ -177,7 +177,7 @@ namespace GarsaNex.CLI
                 // An empty item list means the file did not parse in the current record shape, so
                 // it is converted again as a selection file of the older kind.
                 if (_optRec.TemplateItemList.Count == 0) {
-                    _optRec = Configuration.ConvertSelectionRecord(optimizationRecordJson);
+                    _optRec = ConvertSelectionRecord(optimizationRecordJson);
                 }
             }
             catch (Exception)
@@ -187,6 +187,15 @@ namespace GarsaNex.CLI
             }
             return true;
         }
+        /// <summary>
+        /// The older selection format is converted by the Configuration page; kept apart so that
+        /// reading a current selection file names no page type.
+        /// </summary>
+        private static OptimizationRecord ConvertSelectionRecord(string optimizationRecordJson)
+        {
+            return Configuration.ConvertSelectionRecord(optimizationRecordJson);
+        }
+
         private void UpdateTemplateByOptimizationRecord(List<TemplateItem> itemList) {
             foreach (var item in itemList)
             {

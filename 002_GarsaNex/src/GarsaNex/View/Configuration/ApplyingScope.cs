@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using GarsaNex.Utils;
-using GarsaNex.ViewModel.Configuration;
 using System.Windows.Controls.Primitives;
-using GarsaNex.View.Customization;
 using System.Management;
 
 

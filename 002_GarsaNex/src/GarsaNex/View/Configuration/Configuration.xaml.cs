@@ -18,6 +18,7 @@ using GarsaNex.DAL;
 using GarsaNex.DataAccess;
 using GarsaNex.LocalTemplate;
 using GarsaNex.Model;
+using AnalyzeModel = GarsaNex.Model.AnalyzeModel;
 using GarsaNex.Report;
 using GarsaNex.RestoreMechanism;
 using GarsaNex.ViewModel.AnalyzeViewModel;
@@ -359,7 +360,7 @@ namespace GarsaNex.View.Configuration
                     OSOT.Common.CAction.TemplateFullPath = selectedTemplate;
                     // Built-in templates show a " (built-in)" suffix. It is stripped before the
                     // name is stored, so "X (built-in)" is kept as "X".
-                    if (templateFile.ParentNode.Type == TemplateFileType.Built_In &&
+                    if (templateFile.ParentNode.Type == OSOT.Common.TemplateType.VMware &&
                         templateName.EndsWith(" (built-in)"))
                     {
                         templateName = templateName.Replace(" (built-in)", "");

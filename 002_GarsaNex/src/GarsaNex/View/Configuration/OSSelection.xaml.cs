@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using GarsaNex.Classes;
 using GarsaNex.Model;
 using GarsaNex.Common;
 using System.Windows;

@@ -15,7 +15,6 @@ using GarsaNex.Common;
 using GarsaNex.Model;
 using GarsaNex.Model.AnalyzeModel;
 using GarsaNex.Report;
-using GarsaNex.View.Summarize;
 using System.ComponentModel;
 using System.Windows.Data;
 using FlatGroupItem = GarsaNex.Model.OptimizeModel;
