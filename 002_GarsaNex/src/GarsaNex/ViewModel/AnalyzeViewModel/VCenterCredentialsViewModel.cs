@@ -3,7 +3,6 @@ using System.Windows.Input;
 using GarsaNex.DataAccess;
 using GarsaNex.ViewModel.Common;
 using System.Windows;
-using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit;
 
 
