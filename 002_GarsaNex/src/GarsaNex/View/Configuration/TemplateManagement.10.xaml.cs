@@ -2,8 +2,6 @@ using _Logger;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using OSOT.Common;
-using OSOT.Model;
-using OSOT.View.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,7 +27,7 @@ using GarsaNex.Report;
 
 namespace GarsaNex.View.Configuration
 {
-	public partial class TemplateManagement : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class TemplateManagement : System.Windows.Controls.Page
 	{
         /// <summary>
         /// This imports a template file into the My Templates folder under fileName. An existing
@@ -346,7 +344,7 @@ namespace GarsaNex.View.Configuration
             // into xmlDoc before calling this method.
             OSSelectionModel oSSeclection = LocalTemplateManager.GetOSSeclection(this.xmlDoc);
             int num = -1;
-            using (List<GarsaNex.Model.OSInfo>.Enumerator enumerator2 = oSSeclection.AllOsCollection.GetEnumerator())
+            using (IEnumerator<GarsaNex.Model.OSInfo> enumerator2 = oSSeclection.AllOsCollection.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
@@ -371,6 +369,13 @@ namespace GarsaNex.View.Configuration
                 }
             }
             this.myTemplateSupportedOS.ItemsSource = this.OsCollection;
+            // The release versions the template names stay selected, so saving writes them back.
+            this.ReleaseVersionCollection.Clear();
+            foreach (GarsaNex.Model.ReleaseVersionInfo releaseVersion in LocalTemplateManager.GetOSReleaseVersionSeclection(this.xmlDoc).IncludeOSCollection)
+            {
+                releaseVersion.IsSelected = true;
+                this.ReleaseVersionCollection.Add(releaseVersion);
+            }
             if (num != -1)
             {
                 // Items[num] lines up with AllOsCollection because OsCollection is filled in the

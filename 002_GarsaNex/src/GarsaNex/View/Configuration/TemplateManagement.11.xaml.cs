@@ -16,18 +16,14 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Xml;
 using GarsaNex.BAL;
-using GarsaNex.Config;
-using GarsaNex.Connection;
 using GarsaNex.DataAccess;
 using GarsaNex.LocalTemplate;
 using GarsaNex.Model;
 using GarsaNex.ViewModel;
 using GarsaNex.ViewModel.TemplateManagementViewModel;
-using OSOT.UserService;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using OSOT.VMService.Model;
 
 namespace GarsaNex.View.Configuration
 {
@@ -52,11 +48,11 @@ namespace GarsaNex.View.Configuration
             {
                 string path = publishInfo.Path;
 
-                // Templates whose path ends with the EvteTo postfix keep their key file under
-                // the EvteTo template folder. Every other template keeps it beside its own file.
-                if (path.EndsWith(TemplateCollectionManager.EVTETO_TEMPLATE_NAME_POSTFIX))
+                // Built-in templates, whose path ends with the built-in postfix, keep their key file under
+                // the built-in template folder. Every other template keeps it beside its own file.
+                if (path.EndsWith(TemplateCollectionManager.VMWARE_TEMPLATE_NAME_POSTFIX))
                 {
-                    path = LocalTemplateManager.GetEvteToTemplatePath();
+                    path = LocalTemplateManager.GetVMwareTemplatePath();
                 }
                 else
                 {
@@ -102,7 +98,7 @@ namespace GarsaNex.View.Configuration
                 // whatever value tempInfo already had.
                 switch (tempType)
                 {
-                    case OSOT.Common.TemplateType.EvteTo:
+                    case OSOT.Common.TemplateType.VMware:
                         tempInfo.Certified = true;
                         break;
                     case OSOT.Common.TemplateType.MyTemplates:
@@ -169,11 +165,11 @@ namespace GarsaNex.View.Configuration
                     case (int)TemplateUpdateResult.Sucessful:
                         string xmlPath = SelectedTemplateFileViewModel.TemplateFile.Path;
 
-                        // EvteTo templates are saved into the EvteTo folder as Id + ".xml"
+                        // Built-in templates are saved into the built-in folder as Id + ".xml"
                         // instead of over their original path.
-                        if (xmlPath.EndsWith(TemplateCollectionManager.EVTETO_TEMPLATE_NAME_POSTFIX))
+                        if (xmlPath.EndsWith(TemplateCollectionManager.VMWARE_TEMPLATE_NAME_POSTFIX))
                         {
-                            string path = LocalTemplateManager.GetEvteToTemplatePath();
+                            string path = LocalTemplateManager.GetVMwareTemplatePath();
                             string currentFileName = SelectedTemplateFileViewModel.TemplateFile.TemplateInfo.Id + ".xml";
                             xmlPath = System.IO.Path.Combine(path, currentFileName);
                         }
@@ -387,7 +383,7 @@ namespace GarsaNex.View.Configuration
                 if (mainWindow != null)
                 {
                     // active community page
-                    System.Windows.Controls.TabControl templateTabControl = mainWindow.tabControlEvteTo as System.Windows.Controls.TabControl;
+                    System.Windows.Controls.TabControl templateTabControl = mainWindow.tabControlVMware as System.Windows.Controls.TabControl;
                     // The community tab is found by its XAML name, so renaming tabPublicTemplate
                     // breaks this lookup.
                     templateTabControl.SelectedItem = templateTabControl.FindName("tabPublicTemplate") as TabItem;
@@ -822,7 +818,7 @@ namespace GarsaNex.View.Configuration
 
             if (itemCollection != null)
             {
-                SearchStepByNameFilter searchByNameFilter = new SearchStepByNameFilter(txt_searchbox.Text.ToLower());
+                StepByNameFilter searchByNameFilter = new StepByNameFilter(txt_searchbox.Text.ToLower());
                 itemCollection.Filter = new Predicate<object>(searchByNameFilter.FilterStep);
             }
         }

@@ -15,11 +15,10 @@ using Microsoft.Win32;
 using OSOT.Common;
 using GarsaNex.DataAccess;
 using GarsaNex.LocalTemplate;
-using GarsaNex.Utilities;
 using GarsaNex.ViewModel;
 using GarsaNex.ViewModel.MyTemplateViewModel;
 using GarsaNex.ViewModel.TemplateManagementViewModel;
-using GarsaNex.WPFCustomControl;
+using TemplateManagementViewModel = GarsaNex.ViewModel.TemplateManagementViewModel;
 
 namespace GarsaNex.View.Configuration
 {

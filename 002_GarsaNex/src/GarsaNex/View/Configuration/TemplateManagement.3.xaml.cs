@@ -9,9 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml;
 using GarsaNex.Common;
-using GarsaNex.Resource;
-using GarsaNex.Entities;
-using GarsaNex.QueueProcessing;
 
 namespace GarsaNex.View.Configuration
 {

@@ -1,15 +1,9 @@
 using Microsoft.Win32;
-using GarsaNex.Entities;
-using GarsaNex.Entities.Actions;
-using GarsaNex.Entities.Enums;
-using GarsaNex.Helpers;
-using GarsaNex.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using GarsaNex.Services;
 
 namespace GarsaNex.View.Configuration
 {

@@ -9,12 +9,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
-using GarsaNex.Utils;
-using GarsaNex.View.Constant;
 using GarsaNex.ViewModel;
 using GarsaNex.Model;
-using GarsaNex.Resource;
-using GarsaNex.Entities;
 
 namespace GarsaNex.View.Configuration
 {

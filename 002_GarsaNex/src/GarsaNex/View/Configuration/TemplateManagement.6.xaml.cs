@@ -15,9 +15,6 @@ using Microsoft.Win32.TaskScheduler;
 
 using GarsaNex.BAL;
 using GarsaNex.Properties;
-using GarsaNex.Business_Classes;
-using GarsaNex.View.Optimization;
-using GarsaNex.View.Report;
 
 namespace GarsaNex.View.Configuration
 {

@@ -10,7 +10,6 @@ namespace GarsaNex.View.Configuration
     using System.Windows.Controls;
     using System.Windows.Documents;
     using System.Xml;
-    using static GarsaNex.Utilities.ConfigurationManager;
     using GarsaNex.Common;
     using GarsaNex.DataAccess;
     using GarsaNex.LocalTemplate;
@@ -18,8 +17,6 @@ namespace GarsaNex.View.Configuration
     using GarsaNex.ViewModel.TemplateManagementViewModel;
     using GarsaNex.VMCommunication;
     using GarsaNex.BAL;
-    using GarsaNex.View.OSSettings;
-    using GarsaNex.GroupPolicy;
     using System.Linq;
     using Newtonsoft.Json;
     using System.Windows;
@@ -105,6 +102,20 @@ namespace GarsaNex.View.Configuration
 
         private int selectedNodeId = 0;
         private CommitType commitType;
+
+        /// <summary>
+        /// Whether the template is published for the first time or as a new version.
+        /// </summary>
+        public enum CommitType
+        {
+            Publish,
+            Update
+        }
+
+        /// <summary>
+        /// Id of the template that the public templates tab shows when it opens; null shows the list.
+        /// </summary>
+        public static string viewId;
 
         public bool bGroupModified = false;
         public bool bStepModified = false;
