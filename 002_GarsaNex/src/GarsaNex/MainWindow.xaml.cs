@@ -80,6 +80,22 @@ namespace GarsaNex
             bw.RunWorkerCompleted += bwVersionCheck_RunWorkerCompleted;
             bw.RunWorkerAsync();
          }
+
+         // and whether a public template has a newer version than the local one
+         using (var bw = new BackgroundWorker())
+         {
+            bw.DoWork += bw_DoWorkNotify;
+            bw.RunWorkerCompleted += bw_RunWorkerCompletedNotify;
+            bw.RunWorkerAsync();
+         }
+      }
+
+      private void bw_RunWorkerCompletedNotify(object sender, RunWorkerCompletedEventArgs e)
+      {
+         if (e.Error == null && e.Result is bool && (bool)e.Result)
+         {
+            notify.Visibility = Visibility.Visible;
+         }
       }
 
       private void bwVersionCheck_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

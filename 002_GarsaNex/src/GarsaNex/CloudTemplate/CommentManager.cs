@@ -65,11 +65,10 @@ namespace GarsaNex.CloudTemplate
         /// Parse comments from web page content
         /// </summary>
         /// <returns></returns>
-        static List<Comment> ParseComments()
+        static List<Comment> ParseComments(string content)
         {
             List<Comment> result = new List<Comment>();
 
-            string content = DownloadComments();
             string regLevel = "<div class=\\'comment-level-";
             int levelStartIndex = content.IndexOf(regLevel);
             while (levelStartIndex != -1)
@@ -249,7 +248,7 @@ namespace GarsaNex.CloudTemplate
         {
             lock (lockThis)
             {
-                List<Comment> comments = ParseComments();
+                List<Comment> comments = ParseComments(DownloadComments());
                 mapTemplateIdToComments = FilterComments(comments);
             }
         }

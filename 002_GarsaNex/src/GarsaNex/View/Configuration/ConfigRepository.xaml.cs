@@ -2,14 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using GarsaNex.Resources.Language;
-using GarsaNex.Utilities.Common.DataTools;
 using GarsaNex.Model;
-using GarsaNex.Entity;
-using GarsaNex.Utilities.Common.ViewManage;
 using GarsaNex.ViewModel.PublicTemplateViewModel;
-using GarsaNex.Utilities.Download.PublicTemplate;
-using GarsaNex.Utilities.Common.LogTools;
 
 namespace GarsaNex.View.Configuration
 {

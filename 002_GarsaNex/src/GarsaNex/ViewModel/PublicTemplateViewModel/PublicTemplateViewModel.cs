@@ -14,7 +14,7 @@ using GarsaNex.ViewModel.Common;
 using OSOT.CloudTemplate;
 using GarsaNex.UserControls;
 using System.Collections.ObjectModel;
-using GarsaNex.View.Configuration.PublicTemplates;
+using static GarsaNex.View.Configuration.PublicTemplates;
 using GarsaNex.View.Configuration.PublicTemplate;
 
 namespace GarsaNex.ViewModel.PublicTemplateViewModel
@@ -498,9 +498,9 @@ namespace GarsaNex.ViewModel.PublicTemplateViewModel
                     // every successful download flags that a new template was added.
                     if (newTemplate.TemplateInfo.Publisher == PublisherType.VMware)
                     {
-                        Configuration.flagBuiltInTemplateUpdate = true;
+                        Configuration.FlagBuiltInTemplateUpdate = true;
                     }
-                    Configuration.flagNewTemplateAdd = true;
+                    Configuration.FlagNewTemplateAdd = true;
                     newTemplate.IsUpTodate = true;
                     newTemplate.NumDownload += 1;
                     // Reloads the local marks so later status checks see the newly stored version.

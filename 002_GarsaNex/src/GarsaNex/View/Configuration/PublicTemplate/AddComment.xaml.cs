@@ -12,20 +12,9 @@ using System.Configuration;
 using System.IO.Compression;
 using Ionic.Zlib;
 using Ionic.Zip;
-using MD5Core = GarsaNex.Utilities.Common.DataTools.MD5Core;
-using CommonUtility = GarsaNex.Utilities.CommonUtility;
-using GarsaNex.Entity;
-using GarsaNex.Resources.Language;
 using GarsaNex.Model;
-using GarsaNex.Utilities.Common.LogTools;
-using GarsaNex.Utilities.Download.PublicTemplate;
-using GarsaNex.Utilities.Download;
-using GarsaNex.Test;
-using GarsaNex.Utilities.Common.DataTools;
 using GarsaNex.View.Configuration;
 using GarsaNex.ViewModel.PublicTemplateViewModel;
-using GarsaNex.Utilities.Common.ViewManage;
-using GarsaNex.Utilities.Upload.PublicTemplate;
 
 namespace GarsaNex.View.Configuration.PublicTemplate
 {

@@ -2,18 +2,9 @@ using System.Media;
 using System.Windows.Media.Animation;
 using System.Windows;
 using System.Windows.Controls;
-using GarsaNex.Entity;
-using GarsaNex.Resources.Language;
 using GarsaNex.Model;
-using GarsaNex.Utilities.Common.LogTools;
-using GarsaNex.Utilities.Download.PublicTemplate;
-using GarsaNex.Utilities.Download;
-using GarsaNex.Test;
-using GarsaNex.Utilities.Common.DataTools;
 using GarsaNex.View.Configuration;
 using GarsaNex.ViewModel.PublicTemplateViewModel;
-using GarsaNex.Utilities.Common.ViewManage;
-using GarsaNex.Utilities.Common.SystemTools;
 
 namespace GarsaNex.View.Configuration.PublicTemplate
 {
