@@ -24,6 +24,13 @@ namespace OSOT.CollectorMechanism
             return scope;
         }
 
+        public static ManagementScope ConnectionScope(string serverName, ConnectionOptions options, Remote.WMIRegistryCollector collector)
+        {
+            ManagementScope scope = Connect(serverName, options);
+            collector._isConnected = true;
+            return scope;
+        }
+
         private static ManagementScope Connect(string serverName, ConnectionOptions options)
         {
             ManagementScope scope = new ManagementScope(@"\\" + serverName + @"\root\DEFAULT", options);

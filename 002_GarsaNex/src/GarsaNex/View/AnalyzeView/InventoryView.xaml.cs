@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Controls;
 using GarsaNex.DataAccess;
 using GarsaNex.Model.AnalyzeModel;
-using GarsaNex.Utils;
 using GarsaNex.ViewModel.AnalyzeViewModel;
 
 namespace GarsaNex.View.AnalyzeView

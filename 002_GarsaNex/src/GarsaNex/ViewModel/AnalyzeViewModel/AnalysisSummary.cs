@@ -9,7 +9,6 @@ using GarsaNex.Model;
 using OSOT.CollectorMechanism;
 using OSOT.Common;
 using GarsaNex.DataAccess;
-using GarsaNex.Controller;
 using static OSOT.Common.CAction;
 
 namespace GarsaNex.ViewModel.AnalyzeViewModel

@@ -147,22 +147,22 @@ namespace OSOT.CollectorMechanism.Remote
         {
             switch (uiHkeyType)
             {
-                case (UInt32)RegistryHive.Users:
+                case unchecked((UInt32)RegistryHive.Users):
                     rhOut = RegistryHive.Users;
                     break;
 
-                case (UInt32)RegistryHive.ClassesRoot:
+                case unchecked((UInt32)RegistryHive.ClassesRoot):
                     rhOut = RegistryHive.ClassesRoot;
                     break;
 
-                case (UInt32)RegistryHive.CurrentConfig:
+                case unchecked((UInt32)RegistryHive.CurrentConfig):
                     rhOut = RegistryHive.CurrentConfig;
                     break;
-                case (UInt32)RegistryHive.CurrentUser:
+                case unchecked((UInt32)RegistryHive.CurrentUser):
                     rhOut = RegistryHive.CurrentUser;
                     break;
 
-                case (UInt32)RegistryHive.LocalMachine:
+                case unchecked((UInt32)RegistryHive.LocalMachine):
                     rhOut = RegistryHive.LocalMachine;
                     break;
 
