@@ -93,29 +93,27 @@ namespace TemplateRepositoryServer
         {
             string path = request.Url.AbsolutePath.TrimEnd('/');
             string id = request.QueryString["id"];
+            TemplateInfo template = Find(id);
             string caller = request.RemoteEndPoint.Address.ToString();
             switch (path.Split('/').Last())
             {
                 case "list":
                     return List(request.QueryString["publisher"], request.QueryString["sortBy"], request.QueryString["os"], request.QueryString["keyword"]);
                 case "download":
+                    if (template == null)
                     {
-                        TemplateInfo template = Find(id);
-                        if (template == null)
-                        {
-                            return null;
-                        }
-                        template.NumDownload++;
-                        Save("templates.json", _templates);
-                        return new TemplateData { id = template.Id, content = template.Content };
+                        return null;
                     }
+                    template.NumDownload++;
+                    Save("templates.json", _templates);
+                    return new TemplateData { id = template.Id, content = template.Content };
                 case "like":
-                    if (Find(id) == null || _likes.Any(l => l.Id == id && l.Ip == caller))
+                    if (template == null || _likes.Any(l => l.Id == id && l.Ip == caller))
                     {
                         return false;
                     }
                     _likes.Add(new LikeRecord { Id = id, Ip = caller });
-                    Find(id).NumLike++;
+                    template.NumLike++;
                     SaveAll();
                     return true;
                 case "unlike":
@@ -123,7 +121,7 @@ namespace TemplateRepositoryServer
                     {
                         return false;
                     }
-                    Find(id).NumLike--;
+                    template.NumLike--;
                     SaveAll();
                     return true;
                 case "likedIds":
