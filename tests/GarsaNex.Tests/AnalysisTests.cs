@@ -124,10 +124,16 @@ namespace GarsaNex.Tests
             Assert.Contains("<td>Collected</td>", html);
             Assert.Equal(6, Rows(html));
             Assert.Contains("<tr><td>Registry</td><td>Gated</td><td>1</td><td>0</td><td>condition not met</td></tr>", html);
+            Assert.Contains("<tr><td>Registry</td><td>Done</td><td>1</td><td>1</td><td>Passed</td></tr>", html);
+            Assert.Contains("<tr><td>Registry</td><td>Todo</td><td>1</td><td>0</td><td>Failed</td></tr>", html);
+            Assert.Contains("<tr><td>Services</td><td>Unreadable</td><td>N.A</td><td>N.A</td><td>Failed</td></tr>", html);
 
             var fromPage = new ReportWriter(ReportType.REPORTANALYSIS);
             fromPage.SetAnalysisDetails(new AnalyzeCollectionBAL().getAnalyzeCollection(TestEnvironment.Xml(CollectedTemplate)));
-            Assert.Equal(6, Rows(Write(fromPage)));
+            html = Write(fromPage);
+            Assert.Equal(6, Rows(html));
+            Assert.Contains("<tr><td>Registry</td><td>Done</td><td>1</td><td>1</td><td>Passed</td></tr>", html);
+            Assert.Contains("<tr><td>Registry</td><td>Todo</td><td>1</td><td>0</td><td>Failed</td></tr>", html);
 
             var result = new ReportWriter(ReportType.OPTIMIZATION_RESULT);
             result.Set("template", "Optimized");

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml;
 using GarsaNex.Model;
 using GarsaNex.Properties;
+using OSOT.CollectorMechanism;
 
 namespace GarsaNex.Report
 {
@@ -50,9 +51,15 @@ namespace GarsaNex.Report
             foreach (XmlNode action in analysisResult.SelectNodes("//step/action"))
             {
                 XmlNode step = action.ParentNode;
-                AddRow(GroupName(step), Attr(step, "name"),
-                    Text(action, "collection/expectedValue"), Text(action, "collection/actualValue"),
-                    PassText(Text(action, "collection/pass"), Text(action, "collection/meetCondition")));
+                string expected = Text(action, "collection/expectedValue");
+                string actual = Text(action, "collection/actualValue");
+                // A custom check writes its own pass; any other step passes when its value is
+                // already in place and was read, as the analysis chart counts it.
+                string pass = action.SelectSingleNode("collection/pass") != null ? Text(action, "collection/pass")
+                    : (actual.ToLower().Contains(expected.ToLower())
+                        && Text(action, "collection/error/errorCode") != ((int)CollectionErrorCodes.COLLECTION_FAIL).ToString()).ToString();
+                AddRow(GroupName(step), Attr(step, "name"), expected, actual,
+                    PassText(pass, Text(action, "collection/meetCondition")));
             }
         }
 
@@ -61,7 +68,7 @@ namespace GarsaNex.Report
             foreach (AnalyzeCollectionModel item in analysisCollection)
             {
                 AddRow(item.Entity, item.Step, item.RecommendedState, item.CurrentState,
-                    PassText(item.Status.ToString(), item.MeetCondition));
+                    PassText((!item.IsShouldOptimize).ToString(), item.MeetCondition));
             }
         }
 
