@@ -154,6 +154,8 @@ namespace GarsaNex.Tests
             Assert.Contains("-ApplyOptimization", help);
             Assert.Contains(@"VMware Templates\Windows 7", help);
             Assert.Contains(@"VMware Templates\Windows 10 and Server 2016 or later", help);
+            // -t takes a built-in template as the help lists it.
+            Assert.Equal("Windows 7", new ConsoleModel(@"VMware Templates\Windows 7", "default", false, null, null, null).TemplateInfo.Name);
         }
 
         private static object Call(object target, string method, params object[] args)
@@ -172,7 +174,25 @@ namespace GarsaNex.Tests
             return doc.SelectSingleNode("//step[@name='" + step + "']").Attributes["defaultSelected"].Value;
         }
 
-        private const string InternalStep = "<action><type>VMwareInternalClass</type><command>GarsaNex.OptimizerMechanism.CleanDefaultUserProfile</command></action>";
+        /// <summary>
+        /// The internal optimizer that the test's steps name, so that they act on nothing but
+        /// this count.
+        /// </summary>
+        public class CountedStep
+        {
+            public static int Runs;
+
+            public bool Execute()
+            {
+                Runs++;
+                return true;
+            }
+        }
+
+        private const string InternalStep = "<action><type>VMwareInternalClass</type><command>GarsaNex.Tests.CommandLineTests+CountedStep, GarsaNex.Tests</command></action>";
+
+        private const string ServiceStep = "<step name='Service in place' defaultSelected='true'><action><type>Service</type><serviceName>VSS</serviceName><startMode>Disabled</startMode>"
+            + "<collection><actualValue>Disabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection></action></step>";
 
         // Steps of the internal-class type run under Mono; the service step is already in place.
         private const string CliTemplate = "<sequence name='Cli test' version='1.0' supportCommonOptions='true'><group name='Root'><group name='Jobs'>"
@@ -180,9 +200,7 @@ namespace GarsaNex.Tests
             + "<step name='Updates' useCaseCategory='WindowsUpdate' defaultSelected='false'>" + InternalStep + "</step>"
             + "<step name='Effects' useCaseCategory='VisualEffect' defaultSelected='true'>" + InternalStep + "</step>"
             + "<step name='Tips' defaultSelected='true'>" + InternalStep + "</step>"
-            + "<step name='Service in place' defaultSelected='true'><action><type>Service</type><serviceName>VSS</serviceName><startMode>Disabled</startMode>"
-            + "<collection><actualValue>Disabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection></action></step>"
-            + "</group></group></sequence>";
+            + ServiceStep + "</group></group></sequence>";
 
         // ConsoleModel's run starts with the OS filter and the system information, which read WMI
         // and fail under Mono; its other steps are called here in the order it calls them.
@@ -203,6 +221,20 @@ namespace GarsaNex.Tests
             Assert.Equal("true", Selected(doc, "Updates"));
             Assert.Equal("false", Selected(doc, "Effects"));
             Assert.Equal("true", Selected(doc, "Tips"));
+
+            // A later run with -SyncHkcuToHku Disable reads the record this run saved, which keeps
+            // the copy to the default user on; the command line's choice holds and is saved.
+            Call(model, "SaveOptimizationRecord", doc);
+            string syncTemplate = Path.Combine(dir, "sync.xml");
+            File.WriteAllText(syncTemplate, CliTemplate.Replace(ServiceStep, ""));
+            Assert.True(Parse("-o", "-t", syncTemplate, "-SyncHkcuToHku", "Disable"));
+            var sync = new ConsoleModel(CmdOptions.Template, CmdOptions.Level, false, null, CmdOptions.CommonOptions, null);
+            HistoryManager.Instance.ArchiveFolder = TestEnvironment.NewFolder("Archive");
+            sync.AnalysisAndOptimize();
+            Assert.False(CommonOptionsModel.SyncToDefaultUser);
+            Call(sync, "SaveOptimizationRecord", Template(sync));
+            Assert.Contains("\"SyncToDefaultUser\":false", File.ReadAllText(CAction.OptimizedTemplateDataFilePath));
+            File.Delete(CAction.OptimizedTemplateDataFilePath);
 
             // A saved selection: its items set the steps' selection.
             var record = new OptimizationRecord();
@@ -236,8 +268,10 @@ namespace GarsaNex.Tests
             Assert.Equal(new[] { "Toasts", "Effects" }, doc.SelectNodes("//step").Cast<XmlNode>().Select(n => n.Attributes["name"].Value));
 
             HistoryManager.Instance.ArchiveFolder = TestEnvironment.NewFolder("Archive");
+            CountedStep.Runs = 0;
             Call(model, "DoOptimization", OperationType.Optimization);
             Assert.Equal(new[] { "SUCCESS", "SUCCESS" }, doc.SelectNodes("//step/action/optimization/result").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal(2, CountedStep.Runs);
             Assert.Single(Directory.GetFiles(HistoryManager.Instance.ArchiveFolder), f => Path.GetFileName(f).StartsWith("Cli test["));
         }
     }

@@ -105,9 +105,10 @@ namespace GarsaNex.CLI
                 }
                 else if (szArg.Equals("-SyncHkcuToHku", StringComparison.InvariantCultureIgnoreCase))
                 {
+                    // The choice goes into CommonOptions.Overview, whose setter also sets the
+                    // static that the optimizer reads, so the saved record keeps it as well.
+                    CreateCommonOptionObject();
                     i += 1;
-                    // Writes to a static on CommonOptionsModel rather than to the CommonOptions
-                    // instance, so CreateCommonOptionObject is not needed here.
                     if (!CmdOptions.ProcessSyncHkcuToHku(args, ref i))
                     {
                         Console.WriteLine("Arguments for Sync Hku With Hkcu are not right.");
@@ -480,11 +481,11 @@ namespace GarsaNex.CLI
 
             if (arg.Equals("Enable", StringComparison.InvariantCultureIgnoreCase))
             {
-                CommonOptionsModel.SyncToDefaultUser = true;
+                CommonOptions.Overview.SyncToDefaultUser = true;
             }
             else if (arg.Equals("Disable", StringComparison.InvariantCultureIgnoreCase))
             {
-                CommonOptionsModel.SyncToDefaultUser = false;
+                CommonOptions.Overview.SyncToDefaultUser = false;
             }
             else
             {

@@ -253,6 +253,9 @@ namespace GarsaNex.CLI
                         CommonOptionsModel optimizationCommonOptions = _optRec.CommonOptions ?? new CommonOptionsModel();
                         if (_commonOptions != null)
                         {
+                            // Reading the record set the default-user copy to the saved choice;
+                            // this run keeps the command line's.
+                            CommonOptionsModel.SyncToDefaultUser = _commonOptions.Overview.SyncToDefaultUser;
 
                             // Command-line options that differ from the saved ones are made into
                             // their own small templates, which are run at once; their matching
