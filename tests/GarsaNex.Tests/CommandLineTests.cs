@@ -174,22 +174,7 @@ namespace GarsaNex.Tests
             return doc.SelectSingleNode("//step[@name='" + step + "']").Attributes["defaultSelected"].Value;
         }
 
-        /// <summary>
-        /// The internal optimizer that the test's steps name, so that they act on nothing but
-        /// this count.
-        /// </summary>
-        public class CountedStep
-        {
-            public static int Runs;
-
-            public bool Execute()
-            {
-                Runs++;
-                return true;
-            }
-        }
-
-        private const string InternalStep = "<action><type>VMwareInternalClass</type><command>GarsaNex.Tests.CommandLineTests+CountedStep, GarsaNex.Tests</command></action>";
+        private const string InternalStep = "<action><type>VMwareInternalClass</type><command>GarsaNex.Tests.CountedStep, GarsaNex.Tests</command></action>";
 
         private const string ServiceStep = "<step name='Service in place' defaultSelected='true'><action><type>Service</type><serviceName>VSS</serviceName><startMode>Disabled</startMode>"
             + "<collection><actualValue>Disabled</actualValue><expectedValue>Disabled</expectedValue><meetCondition/></collection></action></step>";

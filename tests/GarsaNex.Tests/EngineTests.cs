@@ -19,16 +19,22 @@ namespace GarsaNex.Tests
     {
         private const string FlagKey = @"HKEY_CURRENT_USER\Software\GarsaNexTests";
 
+        // Under Mono the user profile lies in the scratch folder that the .runsettings names, so
+        // the profile step cleans a Default profile that the test made; elsewhere that would be
+        // the machine's own, and the step names the test's counting optimizer instead.
+        private static readonly bool OwnProfiles = Type.GetType("Mono.Runtime") != null;
+        private static readonly string ProfileStep = OwnProfiles ? "GarsaNex.OptimizerMechanism.CleanDefaultUserProfile" : "GarsaNex.Tests.CountedStep, GarsaNex.Tests";
+
         // Three steps of the internal-class type: one that runs, one whose environment condition
         // fails, and one gated by a registry value whose class does not exist.
-        private const string Template = @"<sequence name='Engine test' description='Engine test'>
+        private static readonly string Template = @"<sequence name='Engine test' description='Engine test'>
   <group name='Jobs'>
     <step name='Clean default profile'>
-      <action><type>VMwareInternalClass</type><command>GarsaNex.OptimizerMechanism.CleanDefaultUserProfile</command></action>
+      <action><type>VMwareInternalClass</type><command>" + ProfileStep + @"</command></action>
     </step>
     <step name='Environment gated'>
       <conditions><condition><type>System environment</type><key>GARSANEX_TESTS_UNSET</key><operator>Equals</operator><value>x</value></condition></conditions>
-      <action><type>VMwareInternalClass</type><command>GarsaNex.OptimizerMechanism.CleanDefaultUserProfile</command></action>
+      <action><type>VMwareInternalClass</type><command>GarsaNex.Tests.CountedStep, GarsaNex.Tests</command></action>
     </step>
     <step name='Registry gated'>
       <conditions><condition><type>Registry value</type><key>" + FlagKey + @"\Flag</key><operator>Equals</operator><value>on</value></condition></conditions>
@@ -57,8 +63,11 @@ namespace GarsaNex.Tests
             Registry.SetValue(FlagKey, "Flag", "on");
             string profiles = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
             string stale = Path.Combine(profiles, "Default", "AppData", "LocalLow", "stale.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(stale));
-            File.WriteAllText(stale, "x");
+            if (OwnProfiles)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(stale));
+                File.WriteAllText(stale, "x");
+            }
             try
             {
                 XmlDocument doc = TestEnvironment.Xml(Template);
@@ -66,8 +75,11 @@ namespace GarsaNex.Tests
                 manager.Optimize(false, out _, out _);
 
                 Assert.Equal("SUCCESS", Result(doc, "Clean default profile", "optimization"));
-                Assert.True(Directory.Exists(Path.Combine(profiles, "Default", "AppData", "Local", "Temp")));
-                Assert.False(File.Exists(stale));
+                if (OwnProfiles)
+                {
+                    Assert.True(Directory.Exists(Path.Combine(profiles, "Default", "AppData", "Local", "Temp")));
+                    Assert.False(File.Exists(stale));
+                }
                 Assert.Equal("SKIPPED", Result(doc, "Environment gated", "optimization"));
                 Assert.Equal("FAILED", Result(doc, "Registry gated", "optimization"));
                 Assert.Contains("GarsaNex.NoSuchOptimizer", doc.SelectSingleNode("//step[@name='Registry gated']/action/optimization/errorString").InnerText);
@@ -186,13 +198,11 @@ namespace GarsaNex.Tests
         [Fact]
         public void HiveLoad_FailureComesBackThroughOutValues()
         {
-            bool loaded = RegistryHelper.Instance.Load(".", "[test]", @"HKEY_USERS\temp", @"C:\Users\Default\NTUSER.DAT", out int code, out string message);
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                Assert.False(loaded);
-                Assert.NotEqual(0, code);
-                Assert.StartsWith("[test]", message);
-            }
+            // A hive file that does not exist: the native call fails (or, under Mono, is missing).
+            string hive = Path.Combine(TestEnvironment.NewFolder("Hive"), "NTUSER.DAT");
+            Assert.False(RegistryHelper.Instance.Load(".", "[test]", @"HKEY_USERS\GarsaNexTests", hive, out int code, out string message));
+            Assert.NotEqual(0, code);
+            Assert.StartsWith("[test]", message);
             Assert.False(RegistryHelper.Instance.Unload(".", "[test]", @"NOHIVE\temp", out code, out message));
             Assert.Contains("Invalid registry Key", message);
         }

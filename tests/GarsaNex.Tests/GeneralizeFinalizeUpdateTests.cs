@@ -26,7 +26,8 @@ namespace GarsaNex.Tests
         {
             const string setupState = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State";
             const string environment = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
-            try
+            using (new KeptRegistryValue(environment, "PROCESSOR_ARCHITECTURE"))
+            using (new KeptRegistryValue(setupState, "ImageState"))
             {
                 Registry.SetValue(environment, "PROCESSOR_ARCHITECTURE", "x86");
                 var control = new GeneralizeControl();
@@ -61,11 +62,6 @@ namespace GarsaNex.Tests
                 XmlNode command = steps.SelectSingleNode("/sequence/group/step[@defaultSelected='true']/action[type='ShellExecute']/command");
                 Assert.Contains("sysprep.exe /generalize /oobe", command.InnerText);
                 Assert.Contains("/unattend:" + GeneralizeControl.SYSPREP_ANSWER_FILE, command.InnerText);
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Setup", false);
-                Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Control\Session Manager", false);
             }
         }
 
@@ -102,6 +98,7 @@ namespace GarsaNex.Tests
         public void Update_TemplateStepsBackedUpAndReadBack()
         {
             const string policies = @"HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+            using (new KeptRegistryValue(policies, "DeferQualityUpdates"))
             try
             {
                 Registry.SetValue(policies, "DeferQualityUpdates", 0, RegistryValueKind.DWord);
@@ -124,7 +121,6 @@ namespace GarsaNex.Tests
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate", false);
                 if (File.Exists(CAction.RecoverWindowsUpdateConfig)) File.Delete(CAction.RecoverWindowsUpdateConfig);
             }
         }

@@ -23,6 +23,7 @@ namespace GarsaNex.Tests
     {
         public readonly RepositoryServer Server;
         public readonly string Url;
+        private readonly KeptFile setting = new KeptFile(LocalTemplateManager.GetConfigFilePath());
 
         public RepositoryFixture()
         {
@@ -39,7 +40,7 @@ namespace GarsaNex.Tests
         public void Dispose()
         {
             Server.Dispose();
-            File.Delete(LocalTemplateManager.GetConfigFilePath());
+            setting.Dispose();
         }
     }
 

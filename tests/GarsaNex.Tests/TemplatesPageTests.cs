@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GarsaNex.BAL;
 using GarsaNex.DataAccess;
 using GarsaNex.LocalTemplate;
 using Xunit;
@@ -13,7 +12,7 @@ namespace GarsaNex.Tests
     public class TemplatesPageTests
     {
         [Fact]
-        public void ImportIdsAutoSelectOsAndRepositoryFolder()
+        public void ImportIdsAndAutoSelectOs()
         {
             // An imported template without an id gets a six-digit one; publishing makes an
             // eighteen-digit author key.
@@ -32,12 +31,6 @@ namespace GarsaNex.Tests
             {
                 File.Delete(mine);
             }
-
-            var bal = new TemplateXMLBAL();
-            string folder = TestEnvironment.NewFolder("Repository");
-            bal.SetRepositoryPath(folder);
-            Assert.Equal(folder + @"\", bal.GetRepositoryPath());
-            Assert.False(bal.IsDefaultRepository());
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using GarsaNex.LocalTemplate;
+using Microsoft.Win32;
 using OSOT.Common;
 using Xunit;
 
@@ -58,6 +59,99 @@ namespace GarsaNex.Tests
             {
                 Directory.Delete(Scratch, true);
             }
+        }
+    }
+
+    /// <summary>
+    /// Puts a registry value back as it was found when disposed: the old value, or no value, or
+    /// none of the keys on its path that did not exist.
+    /// </summary>
+    public sealed class KeptRegistryValue : IDisposable
+    {
+        private readonly RegistryKey hive;
+        private readonly string subKey;
+        private readonly string name;
+        private readonly string createdKey;
+        private readonly object value;
+        private readonly RegistryValueKind kind;
+
+        public KeptRegistryValue(string key, string name)
+        {
+            hive = key.StartsWith("HKEY_LOCAL_MACHINE") ? Registry.LocalMachine : Registry.CurrentUser;
+            subKey = key.Substring(key.IndexOf('\\') + 1);
+            this.name = name;
+            string[] parts = subKey.Split('\\');
+            for (int i = 1; i <= parts.Length && createdKey == null; i++)
+            {
+                using (RegistryKey existing = hive.OpenSubKey(string.Join("\\", parts, 0, i)))
+                {
+                    if (existing == null)
+                        createdKey = string.Join("\\", parts, 0, i);
+                }
+            }
+            if (createdKey == null)
+            {
+                using (RegistryKey existing = hive.OpenSubKey(subKey))
+                {
+                    value = existing.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    if (value != null)
+                        kind = existing.GetValueKind(name);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (createdKey != null)
+            {
+                hive.DeleteSubKeyTree(createdKey, false);
+                return;
+            }
+            using (RegistryKey key = hive.OpenSubKey(subKey, true))
+            {
+                if (value != null)
+                    key.SetValue(name, value, kind);
+                else
+                    key.DeleteValue(name, false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts a file back as it was found when disposed: its old content, or no file.
+    /// </summary>
+    public sealed class KeptFile : IDisposable
+    {
+        private readonly string path;
+        private readonly byte[] content;
+
+        public KeptFile(string path)
+        {
+            this.path = path;
+            content = File.Exists(path) ? File.ReadAllBytes(path) : null;
+        }
+
+        public void Dispose()
+        {
+            if (content != null)
+                File.WriteAllBytes(path, content);
+            else
+                File.Delete(path);
+        }
+    }
+
+    /// <summary>
+    /// The internal optimizer that the tests' steps name, so that they act on nothing but this
+    /// count.
+    /// </summary>
+    public class CountedStep
+    {
+        public static int Runs;
+
+        public bool Execute()
+        {
+            Runs++;
+            return true;
         }
     }
 
