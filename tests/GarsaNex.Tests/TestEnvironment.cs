@@ -83,10 +83,11 @@ namespace GarsaNex.Tests
             string[] parts = subKey.Split('\\');
             for (int i = 1; i <= parts.Length && createdKey == null; i++)
             {
-                using (RegistryKey existing = hive.OpenSubKey(string.Join("\\", parts, 0, i)))
+                string path = string.Join("\\", parts, 0, i);
+                using (RegistryKey existing = hive.OpenSubKey(path))
                 {
                     if (existing == null)
-                        createdKey = string.Join("\\", parts, 0, i);
+                        createdKey = path;
                 }
             }
             if (createdKey == null)
