@@ -48,7 +48,11 @@ namespace GarsaNex.BAL
             // select all steps which be filtered in this template
             XmlNodeList currentNodeList = templateDoc.SelectNodes(".//step");
 
-            foreach (XmlNode node in currentNodeList)
+            var stepNodes = new System.Collections.Generic.List<XmlNode>();
+            foreach (XmlNode stepNode in currentNodeList)
+                stepNodes.Add(stepNode);
+
+            foreach (XmlNode node in stepNodes)
             {
                 string templatenode = string.Empty;
                 string targetnode = string.Empty;
