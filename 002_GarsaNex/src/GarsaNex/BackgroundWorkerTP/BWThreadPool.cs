@@ -189,9 +189,19 @@ namespace GarsaNex.BackgroundWorkerTP
                 {
                     //pass the sender - which is the background worker to opcollector
                     //to update percentage complete information for each UI
-                    taskObj.AttachBackgroundWorker(sender as BackgroundWorker);
-                    taskObj.DoTask();
-                    taskObj.DettachBackgroundWorker();
+                    try
+                    {
+                        taskObj.AttachBackgroundWorker(sender as BackgroundWorker);
+                        taskObj.DoTask();
+                    }
+                    catch (Exception ex)
+                    {
+                        _Logger.Logger.Write(ex);
+                    }
+                    finally
+                    {
+                        taskObj.DettachBackgroundWorker();
+                    }
                 }
 
                 lock (_lock)
@@ -227,6 +237,7 @@ namespace GarsaNex.BackgroundWorkerTP
                         if (_totalThreadCount > _maxThreadCount)
                         {
                             _totalThreadCount--;
+                            Monitor.Pulse(_lock);
                             break;
                         }
                     }
