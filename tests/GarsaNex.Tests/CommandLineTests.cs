@@ -128,6 +128,9 @@ namespace GarsaNex.Tests
             Assert.True(Parse("-g", answer, "-reboot"));
             Assert.Equal(answer, CmdOptions.SysprepPath);
             Assert.True(Parse("-generalize"));
+            Assert.True(Parse("-mdtg", "%7B%7D", "-v"));
+            Assert.Equal("{}", CmdOptions.AnswerFileContent);
+            Assert.True(CmdOptions.Verbose);
             Assert.False(Parse("-g", json));
             Assert.False(Parse("-g", Path.Combine(dir, "missing.xml")));
 

@@ -341,15 +341,14 @@ namespace GarsaNex.CLI
 
         /// <summary>
         /// The value arrives percent-escaped so that a whole answer-file setting fits in one
-        /// argument. The post-increment leaves i one past the value, so the loop's i++ skips the
-        /// next token as well; with "-mdtg x -v", the -v is never parsed.
+        /// argument. i is left on the value, so the loop's i++ lands on the next option.
         /// </summary>
         private static bool GetAnswerFileSetting(string[] args, ref int i)
         {
             Logger.Write("Escaped generalize cfg: " + args[i]);
             // Throws IndexOutOfRangeException if -mdtg is the last argument, because there is no
             // bounds check here.
-            AnswerFileContent = Uri.UnescapeDataString(args[i++]);
+            AnswerFileContent = Uri.UnescapeDataString(args[i]);
             Logger.Write("Unescaped generalize cfg: " + AnswerFileContent);
 
             return true;
