@@ -205,7 +205,7 @@ namespace GarsaNex.CloudTemplate
                 if (commentItem.Level == 0)
                 {
                     // This is parent comment, filter the matching template ID
-                    string content = commentItem.Content;
+                    string content = commentItem.Content ?? string.Empty;
                     // The greedy leading ".*" means that with several tags the last one is used,
                     // e.g. "#3# x #7#" gives "#7#"; the key keeps its "#" marks.
                     string templateIdReg = ".*(#\\d+#).*";
