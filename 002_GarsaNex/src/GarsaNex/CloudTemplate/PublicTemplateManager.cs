@@ -164,7 +164,7 @@ namespace GarsaNex.CloudTemplate
         public static List<TemplateMark> GetAllPublicTemplateMark()
         {
             List<TemplateMark> templateMarkList = new List<TemplateMark>();
-            List<TemplateInfo> templateInfoList = ListAllPublicTemplates(null);
+            List<TemplateInfo> templateInfoList = ListAllPublicTemplates(null) ?? new List<TemplateInfo>();
 
             foreach (TemplateInfo templateInfo in templateInfoList)
             {
