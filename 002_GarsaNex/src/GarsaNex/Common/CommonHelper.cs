@@ -25,7 +25,7 @@ namespace GarsaNex.Common
         {
             var e = ex as System.ComponentModel.Win32Exception ?? ex.InnerException as System.ComponentModel.Win32Exception;
             
-            int errCode = (null != e) ? e.ErrorCode : System.Runtime.InteropServices.Marshal.GetHRForException(ex);
+            int errCode = (null != e) ? e.NativeErrorCode : System.Runtime.InteropServices.Marshal.GetHRForException(ex);
             if (0 == errCode) { errCode = ErrorCode;}
 
             return errCode;
