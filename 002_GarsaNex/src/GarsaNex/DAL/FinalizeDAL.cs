@@ -55,9 +55,8 @@ namespace GarsaNex.DAL
             if (File.Exists(Environment.SystemDirectory + "\\" + LGPO_EXE))
             {
                 // SystemDirectory has no trailing separator, but BaseDirectory does. Callers
-                // append the exe name directly, so the System32 result gives a path missing a
-                // backslash.
-                LGPOPath = Environment.SystemDirectory;
+                // append the exe name directly, so a backslash is added to the System32 result.
+                LGPOPath = Environment.SystemDirectory + "\\";
             }
             else if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + LGPO_EXE))
             {
@@ -72,7 +71,7 @@ namespace GarsaNex.DAL
 
             if (File.Exists(Environment.SystemDirectory + "\\" + SDELETE_EXE))
             {
-                sdeletePath = Environment.SystemDirectory;
+                sdeletePath = Environment.SystemDirectory + "\\";
             }
             else if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + SDELETE_EXE))
             {
@@ -99,8 +98,8 @@ namespace GarsaNex.DAL
                     {
                         pro = Process.GetProcessesByName(sProcessName);
                     }
-                    int firstProcessorTime;
-                    int secondProcessorTime;
+                    long firstProcessorTime;
+                    long secondProcessorTime;
                     do
                     {
                         pro = Process.GetProcessesByName(sProcessName);
@@ -108,15 +107,15 @@ namespace GarsaNex.DAL
                         {
                             break;
                         }
-                        // Milliseconds is only the 0–999 component of the TimeSpan, not the total.
-                        firstProcessorTime = pro[0].TotalProcessorTime.Milliseconds;
+                        // Ticks covers the whole TimeSpan, not just one component.
+                        firstProcessorTime = pro[0].TotalProcessorTime.Ticks;
 
                         Thread.Sleep(10000);
                         if (pro.Length == 0)
                         {
                             break;
                         }
-                        secondProcessorTime = pro[0].TotalProcessorTime.Milliseconds;
+                        secondProcessorTime = pro[0].TotalProcessorTime.Ticks;
                     }
                     while (secondProcessorTime != firstProcessorTime);
 
