@@ -62,10 +62,11 @@ namespace GarsaNex.DAL
 
                 foreach (var element in output)
                 {
-                    // Any state other than "1" counts as running, and with several results only
+                    // Any state other than disabled counts as running, and with several results only
                     // the last one decides. If the task is not found, nothing is returned and the
                     // result stays true.
-                    isRunning = !"1".Equals(element.Members["State"].Value.ToString());
+                    var state = element.Members["State"].Value.ToString();
+                    isRunning = !("1".Equals(state) || "Disabled".Equals(state, StringComparison.OrdinalIgnoreCase));
                 }
             }
 
