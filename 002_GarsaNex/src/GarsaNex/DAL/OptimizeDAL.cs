@@ -79,8 +79,7 @@ namespace GarsaNex.DAL
                                     {
                                         recommedValueTotal++;
                                         // Only the value counts are pushed into CAction here. The
-                                        // error counts are pushed only from the collection
-                                        // ERRORSTRING branch.
+                                        // error counts are pushed from the ERRORSTRING branches.
                                         CAction.RecommendedValue = recommedValueTotal;
                                     }
                                     else
@@ -201,19 +200,19 @@ namespace GarsaNex.DAL
                                                                             Collectionpmodel.Opterrorcode += "|";
                                                                             Collectionpmodel.Opterrorcode += optimizeNode.InnerText;
                                                                         }
-                                                                        // Unlike the collection branch, this increments the
-                                                                        // totals without updating CAction. The shared
-                                                                        // counters therefore only see the new totals on the
-                                                                        // next collection error.
+                                                                        // Like the collection branch, this increments the
+                                                                        // totals and updates CAction.
                                                                         if (!Collectionpmodel.RecommendedState.Equals(Collectionpmodel.CurrentState))
                                                                         {
                                                                             if (category.ToUpper() == ("recommended").ToUpper())
                                                                             {
                                                                                 recommedErrorTotal++;
+                                                                                CAction.RecommendedError = recommedErrorTotal;
                                                                             }
                                                                             else
                                                                             {
                                                                                 mandatoryErrorTotal++;
+                                                                                CAction.MandatoryError = mandatoryErrorTotal;
                                                                             }
                                                                         }
                                                                         break;
