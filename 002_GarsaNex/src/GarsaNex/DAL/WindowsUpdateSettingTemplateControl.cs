@@ -240,7 +240,7 @@ namespace GarsaNex.DAL
                 new ServiceItem("Recover svservice", "svservice", "Automatic"),
                 new ServiceItem("Recover svdriver", "svdriver", "Automatic"),
             };
-            WriteServiceStep(writer, preServiceItems);
+            WriteServiceStep(writer, preServiceItems, true);
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace GarsaNex.DAL
             }
         }
 
-        public void WriteServiceStep(XmlWriter writer, List<ServiceItem> list)
+        public void WriteServiceStep(XmlWriter writer, List<ServiceItem> list, bool useItemStartMode = false)
         {
             foreach (ServiceItem item in list)
             {
@@ -320,7 +320,7 @@ namespace GarsaNex.DAL
                 writer.WriteString(item.ServiceName);
                 writer.WriteEndElement();
                 writer.WriteStartElement("startMode");
-                writer.WriteString(startType);
+                writer.WriteString(useItemStartMode ? item.StartMode : startType);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
                 writer.WriteEndElement();
