@@ -22,12 +22,14 @@ namespace GarsaNex.Tests
         {
             VimClientImpl.AddVirtualMachine("vc.test", "desktop-01", VirtualMachinePowerState.poweredOn, "host-a");
             VimClientImpl.AddVirtualMachine("vc.test", "desktop-010", VirtualMachinePowerState.suspended, "host-a");
+            VimClientImpl.AddVirtualMachine("vc.test", "gold (1)", VirtualMachinePowerState.poweredOff, "host-a");
             try
             {
                 var client = new BelraLor("vc.test", "admin", "secret");
                 Assert.Equal("poweredOn", client.GetPowerState("desktop-01"));
                 Assert.Equal("suspended", client.GetPowerState("desktop-010"));
                 Assert.Equal("", client.GetPowerState("desktop-0"));
+                Assert.Equal("poweredOff", client.GetPowerState("gold (1)"));
                 Assert.Throws<ArgumentException>(() => client.GetPowerState(""));
                 Assert.Throws<ArgumentNullException>(() => client.GetPowerState(null));
                 Assert.Throws<ArgumentNullException>(() => new BelraLor(null, "admin", "secret"));

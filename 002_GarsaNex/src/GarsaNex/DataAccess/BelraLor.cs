@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using VMware.Vim;
 namespace GarsaNex.DataAccess
@@ -66,8 +67,8 @@ namespace GarsaNex.DataAccess
                 _client.Login(_userName, _password);
                 NameValueCollection filter = new NameValueCollection();
                 // The filter is a regular expression anchored at both ends, so only the exact name
-                // matches. Characters in vmName that have regex meaning are not escaped.
-                filter.Add("name", "^" + vmName + "$");
+                // matches. Characters in vmName that have regex meaning are escaped.
+                filter.Add("name", "^" + Regex.Escape(vmName) + "$");
                 VirtualMachine vmView = (VirtualMachine)_client.FindEntityView(typeof(VirtualMachine), null, filter, null);
                 if (vmView != null)
                 {
@@ -109,7 +110,7 @@ namespace GarsaNex.DataAccess
                 _client.Connect(url);
                 _client.Login(_userName, _password);
                 NameValueCollection filter = new NameValueCollection();
-                filter.Add("name", "^" + vmName + "$");
+                filter.Add("name", "^" + Regex.Escape(vmName) + "$");
                 VirtualMachine vmView = (VirtualMachine)_client.FindEntityView(typeof(VirtualMachine), null, filter, null);
                 //Check for null reference
                 if (vmView != null)
@@ -121,14 +122,16 @@ namespace GarsaNex.DataAccess
                         case "poweredon":
                             // Power-on is sent to the VM's current host.
                             vmView.PowerOnVM(vmView.Runtime.Host);
+                            _client.Disconnect();
                             break;
                         case "poweredoff":
                             vmView.PowerOffVM();
+                            _client.Disconnect();
                             break;
                         default:
                             _client.Disconnect();
                             // Disconnects before throwing, because this path skips any later
-                            // cleanup. The successful power paths never disconnect.
+                            // cleanup. The successful power paths disconnect after their request.
                             throw new Exception("Invalid Operation [" + operation + "]"); 
 
                     }
