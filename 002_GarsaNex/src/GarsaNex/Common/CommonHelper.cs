@@ -391,7 +391,7 @@ namespace GarsaNex.Common
         }
 
         //--// Only lets the program's own types and plain framework data types be read back.
-        private sealed class RestrictedTypeBinder : SerializationBinder
+        internal sealed class RestrictedTypeBinder : SerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using GarsaNex.Common;
 using GarsaNex.Model.AnalyzeModel;
 
 namespace GarsaNex.DataAccess
@@ -105,6 +106,7 @@ namespace GarsaNex.DataAccess
                 if (binaryStream != null)
                 {
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new CommonHelper.RestrictedTypeBinder();
 
                     _connectionServer = (string)bf.Deserialize(binaryStream);
                     _userName = (string)bf.Deserialize(binaryStream);
