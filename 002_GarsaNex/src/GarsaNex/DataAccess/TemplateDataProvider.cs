@@ -418,7 +418,7 @@ namespace GarsaNex.DataAccess
         private XmlNode BuildXMLActionNodeFromStepModel(BaseAction actionParam)
         {
             XmlNode xmlActionNode = _templateDoc.CreateElement("action");
-            if (xmlActionNode != null)
+            if (xmlActionNode != null && actionParam != null)
             {
                 //add a type node
 
@@ -477,6 +477,19 @@ namespace GarsaNex.DataAccess
                                 xmlParamNode.AppendChild(xmlfileNameNodeForLoad);
 
                                 break;
+                            case "DELETEKEY":
+                                XmlNode xmlKeyNameNodeForDeleteKey = _templateDoc.CreateElement("keyName");
+                                xmlKeyNameNodeForDeleteKey.InnerText = regAction.KeyName;
+                                xmlParamNode.AppendChild(xmlKeyNameNodeForDeleteKey);
+                                break;
+                            case "DELETEVALUE":
+                                XmlNode xmlKeyNameNodeForDeleteValue = _templateDoc.CreateElement("keyName");
+                                xmlKeyNameNodeForDeleteValue.InnerText = regAction.KeyName;
+                                XmlNode xmlValueNameNodeForDeleteValue = _templateDoc.CreateElement("valueName");
+                                xmlValueNameNodeForDeleteValue.InnerText = regAction.ValueName;
+                                xmlParamNode.AppendChild(xmlKeyNameNodeForDeleteValue);
+                                xmlParamNode.AppendChild(xmlValueNameNodeForDeleteValue);
+                                break;
                             case "UNLOAD":
                                 XmlNode xmlKeyNameNodeForUnLoad = _templateDoc.CreateElement("keyName");
                                 xmlKeyNameNodeForUnLoad.InnerText = regAction.KeyName;
@@ -508,11 +521,11 @@ namespace GarsaNex.DataAccess
                     case "schtasks":
                         ScheduleAction schAction = actionParam as ScheduleAction;
                         //add command node
-                        XmlNode cmdNodeScheduleTask = _templateDoc.CreateElement("command");
-                        cmdNodeScheduleTask.InnerText = schAction.Command;
-                        xmlActionNode.AppendChild(cmdNodeScheduleTask);
                         XmlNode xmlParamNodeScheduler = _templateDoc.CreateElement("params");
                         xmlActionNode.AppendChild(xmlParamNodeScheduler);
+                        XmlNode cmdNodeScheduleTask = _templateDoc.CreateElement("command");
+                        cmdNodeScheduleTask.InnerText = schAction.Command;
+                        xmlParamNodeScheduler.AppendChild(cmdNodeScheduleTask);
                         //Add taskName
                         XmlNode xmlTaskName = _templateDoc.CreateElement("taskName");
                         xmlTaskName.InnerText = schAction.TaskName;
@@ -521,6 +534,10 @@ namespace GarsaNex.DataAccess
                         XmlNode xmlStatus = _templateDoc.CreateElement("status");
                         xmlStatus.InnerText = schAction.Status;
                         xmlParamNodeScheduler.AppendChild(xmlStatus);
+                        //Add elevated
+                        XmlNode xmlElevated = _templateDoc.CreateElement("elevated");
+                        xmlElevated.InnerText = schAction.Elevated;
+                        xmlParamNodeScheduler.AppendChild(xmlElevated);
                         break;
                        
                 }
