@@ -139,15 +139,15 @@ namespace GarsaNex
                 }
                 else
                 {
-                    // Each save appends another machineName and optDetails, but readers only take
-                    // the first match.
-                    XmlNode machineNameNode = xmlDoc.CreateElement("machineName");
+                    // Each save reuses an existing machineName and optDetails, since readers only
+                    // take the first match.
+                    XmlNode machineNameNode = globalNode.SelectSingleNode(".//machineName") ?? xmlDoc.CreateElement("machineName");
                     if (machineNameNode != null)
                     {
                         machineNameNode.InnerText = Environment.MachineName;
                         globalNode.AppendChild(machineNameNode);
                     }
-                    XmlNode optDetailsNode = xmlDoc.CreateElement("optDetails");
+                    XmlNode optDetailsNode = globalNode.SelectSingleNode(".//optDetails") ?? xmlDoc.CreateElement("optDetails");
                     if (optDetailsNode == null)
                         return false;
 
@@ -256,9 +256,8 @@ namespace GarsaNex
                         }
 
                         var machineNameNode = globalVarNode.SelectSingleNode(".//machineName");
-                        // A globalVarList without machineName throws here. Nothing catches this
-                        // inside the method, so the whole load stops.
-                        string machineName = machineNameNode.InnerText;
+                        // A globalVarList without machineName yields an empty machine name.
+                        string machineName = machineNameNode != null ? machineNameNode.InnerText : string.Empty;
 
                         XmlNode optimizeDetailNode = globalVarNode.SelectSingleNode(".//optDetails");
                         if (optimizeDetailNode != null)
