@@ -118,7 +118,7 @@ namespace GarsaNex
                 return 1;
             }
 
-            return 0;
+            return Environment.ExitCode;
         }
 
         private static void InitTemplateDirectory()
@@ -237,19 +237,17 @@ namespace GarsaNex
             policyFile.Write(ConvertToUnicode("["));
             policyFile.Write(ConvertToUnicode(keyName + "\0;"));
             policyFile.Write(ConvertToUnicode(name + "\0;"));
-            var arrayValue = Enum.GetValues(type.GetType());
-            // The type code written is the value's position in the RegistryValueKind enum list,
-            // not the numeric enum value itself.
-            policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes(Array.IndexOf(arrayValue, type))));
+            // The type code written is the numeric RegistryValueKind value.
+            policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes((int)type)));
             policyFile.Write(ConvertToUnicode(";"));
             string sData;
             Int32 cbData;
+            byte[] bData = null;
 
             switch (type)
             {
                 case RegistryValueKind.String:
                 case RegistryValueKind.ExpandString:
-                case RegistryValueKind.MultiString:
                     {
                         sData = value.ToString() + '\0';
                         // String lengths here count characters, not bytes; one extra is included
@@ -257,23 +255,32 @@ namespace GarsaNex
                         cbData = sData.Length;
                         break;
                     }
+                case RegistryValueKind.MultiString:
+                    {
+                        sData = string.Join("\0", (string[])value) + "\0\0";
+                        cbData = sData.Length;
+                        break;
+                    }
                 case RegistryValueKind.Binary:
                     {
-                        sData = value.ToString();
-                        cbData = sData.Length;
+                        bData = (byte[])value;
+                        sData = "";
+                        cbData = bData.Length;
                         break;
                     }
                 case RegistryValueKind.DWord:
                     {
-                        sData = Convert.ToInt32(value).ToString();
-                        // Numeric data is written as decimal text, while the size field holds the
+                        bData = BitConverter.GetBytes(Convert.ToInt32(value));
+                        sData = "";
+                        // Numeric data is written as raw bytes, and the size field holds the
                         // binary width: 4 for DWord, 8 for QWord.
                         cbData = 4;
                         break;
                     }
                 case RegistryValueKind.QWord:
                     {
-                        sData = Convert.ToInt64(value).ToString();
+                        bData = BitConverter.GetBytes(Convert.ToInt64(value));
+                        sData = "";
                         cbData = 8;
                         break;
                     }
@@ -288,7 +295,13 @@ namespace GarsaNex
             // Unicode stream.
             policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes(cbData)));
             policyFile.Write(";");
-            policyFile.Write(ConvertToUnicode(sData));
+            if (bData != null)
+            {
+                policyFile.Flush();
+                policyFile.BaseStream.Write(bData, 0, bData.Length);
+            }
+            else
+                policyFile.Write(ConvertToUnicode(sData));
             policyFile.Write("]");
         }
 
@@ -440,9 +453,9 @@ namespace GarsaNex
             }
             catch (Exception e)
             {
-                // Only the message is printed; the stack trace is dropped, and Main still returns
-                // 0.
+                // The message is printed and Main returns the exit code 1.
                 Console.Write(e.Message);
+                Environment.ExitCode = 1;
             }
         }
 
