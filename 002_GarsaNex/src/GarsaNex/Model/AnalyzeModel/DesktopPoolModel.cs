@@ -61,7 +61,7 @@ namespace GarsaNex.Model.AnalyzeModel
         {
             public bool Equals(DesktopPoolModel lhs, DesktopPoolModel rhs)
             {
-                return lhs.Id.Equals(rhs.Id);
+                return string.Equals(lhs.Id, rhs.Id);
             }
 
             public int GetHashCode(DesktopPoolModel host)
