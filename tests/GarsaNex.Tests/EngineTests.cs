@@ -25,8 +25,9 @@ namespace GarsaNex.Tests
         private static readonly bool OwnProfiles = Type.GetType("Mono.Runtime") != null;
         private static readonly string ProfileStep = OwnProfiles ? "GarsaNex.OptimizerMechanism.CleanDefaultUserProfile" : "GarsaNex.Tests.CountedStep, GarsaNex.Tests";
 
-        // Three steps of the internal-class type: one that runs, one whose environment condition
-        // fails, and one gated by a registry value whose class does not exist.
+        // Four steps of the internal-class type: one that runs, one whose environment condition
+        // fails, one gated by a registry value whose class does not exist, and one that reports
+        // failure.
         private static readonly string Template = @"<sequence name='Engine test' description='Engine test'>
   <group name='Jobs'>
     <step name='Clean default profile'>
@@ -39,6 +40,9 @@ namespace GarsaNex.Tests
     <step name='Registry gated'>
       <conditions><condition><type>Registry value</type><key>" + FlagKey + @"\Flag</key><operator>Equals</operator><value>on</value></condition></conditions>
       <action><type>VMwareInternalClass</type><command>GarsaNex.NoSuchOptimizer</command></action>
+    </step>
+    <step name='Reports failure'>
+      <action><type>VMwareInternalClass</type><command>GarsaNex.Tests.FailingStep, GarsaNex.Tests</command></action>
     </step>
   </group>
 </sequence>";
@@ -83,6 +87,7 @@ namespace GarsaNex.Tests
                 Assert.Equal("SKIPPED", Result(doc, "Environment gated", "optimization"));
                 Assert.Equal("FAILED", Result(doc, "Registry gated", "optimization"));
                 Assert.Contains("GarsaNex.NoSuchOptimizer", doc.SelectSingleNode("//step[@name='Registry gated']/action/optimization/errorString").InnerText);
+                Assert.Equal("FAILED", Result(doc, "Reports failure", "optimization"));
 
                 HistoryManager.Instance.ArchiveFolder = TestEnvironment.NewFolder("Archive");
                 Assert.True(HistoryBAL.SaveOptimizeResult("Engine test[2026_01_02_03_04_05].xml", doc));

@@ -156,6 +156,17 @@ namespace GarsaNex.Tests
         }
     }
 
+    /// <summary>
+    /// An internal optimizer that reports failure without throwing.
+    /// </summary>
+    public class FailingStep
+    {
+        public bool Execute()
+        {
+            return false;
+        }
+    }
+
     [CollectionDefinition("Program")]
     public class ProgramCollection : ICollectionFixture<TestEnvironment>
     {

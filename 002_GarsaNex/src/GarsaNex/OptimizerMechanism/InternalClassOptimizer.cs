@@ -67,7 +67,16 @@ namespace GarsaNex.OptimizerMechanism
                // When disabled, the type is still resolved and constructed, but Execute is not
                // called. The result is still true.
                if (Enabled)
-                    methodInfo.Invoke(objectRunning, null);
+               {
+                    object result = methodInfo.Invoke(objectRunning, null);
+                    if (result is bool && !(bool)result)
+                    {
+                        iErrorCode = CommonHelper.ErrorCode;
+                        strErrorMessage = "The Internal Method <Execute> failed in Internal declaration " + command;
+                        _Logger.Logger.Write(_Logger.LogLevel.Error, strErrorMessage);
+                        return false;
+                    }
+               }
 
                 return true;
             }
