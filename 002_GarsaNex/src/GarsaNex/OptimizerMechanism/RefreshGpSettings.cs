@@ -42,8 +42,8 @@ namespace GarsaNex.OptimizerMechanism
                 // before either import.
                 ExportGPolicy(Registry.LocalMachine, MachinePol);
                 ExportGPolicy(Registry.CurrentUser, UserPol);
-                // /m and /u tell LGPO which policy the file targets. A failed import is not
-                // detected, because the exit code is never read.
+                // /m and /u tell LGPO which policy the file targets. A failed import throws,
+                // so the method reports failure.
                 ImportGPolicy(" /m ", MachinePol);
                 ImportGPolicy(" /u ", UserPol);
 
@@ -74,6 +74,8 @@ namespace GarsaNex.OptimizerMechanism
             p.StartInfo.CreateNoWindow = true;
             p.Start();
             p.WaitForExit();
+            if (p.ExitCode != 0)
+                throw new InvalidOperationException("LGPO.exe exited with code " + p.ExitCode);
         }
 
         /// <summary>
@@ -150,11 +152,9 @@ namespace GarsaNex.OptimizerMechanism
             policyFile.Write(ConvertToUnicode(";"));
             policyFile.Write(ConvertToUnicode(name + '\0'));
             policyFile.Write(ConvertToUnicode(";"));
-            // The type is taken as the enum's position, not its numeric value, so changes to the
-            // enum order change what is written.
-            var types = Enum.GetValues(type.GetType());
-            var index = Array.IndexOf(types, type);
-            policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes(index)));
+            // The type is written as the enum's numeric value, which matches the registry type
+            // code.
+            policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes((int)type)));
             policyFile.Write(ConvertToUnicode(";"));
 
             int count;
@@ -164,13 +164,16 @@ namespace GarsaNex.OptimizerMechanism
             {
                 case RegistryValueKind.String:
                 case RegistryValueKind.ExpandString:
-                case RegistryValueKind.MultiString:
                     data = ConvertToUnicode(value.ToString() + "\0");
                     count = Encoding.Unicode.GetByteCount(data);
                     break;
-                case RegistryValueKind.Binary:
-                    data = ConvertToUnicode(value.ToString());
+                case RegistryValueKind.MultiString:
+                    data = ConvertToUnicode(string.Join("\0", (string[])value) + "\0\0");
                     count = Encoding.Unicode.GetByteCount(data);
+                    break;
+                case RegistryValueKind.Binary:
+                    data = ConvertToUnicode("");
+                    count = ((byte[])value).Length;
                     break;
                 case RegistryValueKind.DWord:
                     // 4 bytes become 2 UTF-16 chars and are written back as the same 4 bytes;
@@ -191,6 +194,11 @@ namespace GarsaNex.OptimizerMechanism
             policyFile.Write(Encoding.Unicode.GetString(BitConverter.GetBytes(count)));
             policyFile.Write(";");
             policyFile.Write(data);
+            if (type == RegistryValueKind.Binary)
+            {
+                policyFile.Flush();
+                policyFile.BaseStream.Write((byte[])value, 0, count);
+            }
             policyFile.Write("]");
         }
     }
