@@ -56,6 +56,16 @@ namespace GarsaNex.OptimizerMechanism
         private object lockthis = new object();
 
         /// <summary>
+        /// Exit codes of processes that stopped before the started process id was known.
+        /// </summary>
+        private Dictionary<uint, int> m_dictEarlyStops = new Dictionary<uint, int>();
+
+        /// <summary>
+        /// Tells whether m_uiProcessId holds the id of the process started by the current command.
+        /// </summary>
+        private bool m_bProcessIdSet;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="WmiCommandLineOptimizer" /> class.
         /// </summary>
         public WmiCommandLineOptimizer()
@@ -260,6 +270,12 @@ namespace GarsaNex.OptimizerMechanism
                 // belongs to the process started here.
                 m_mrEvent = new ManualResetEvent(false);
 
+                lock (lockthis)
+                {
+                    m_bProcessIdSet = false;
+                    m_dictEarlyStops.Clear();
+                }
+
                 WqlEventQuery qOperation = new WqlEventQuery("Win32_ProcessStopTrace");
 
                 // The watcher is started before the process is created, so a process that ends
@@ -321,10 +337,20 @@ namespace GarsaNex.OptimizerMechanism
                                 }
 
                                 // The process id is set under the same lock as the handler. Events
-                                // that arrive earlier compare against the previous id, or 0.
+                                // that arrive earlier are recorded and checked here.
                                 lock (lockthis)
                                 {
                                     m_uiProcessId = (uint)outParams["processId"];
+                                    m_bProcessIdSet = true;
+
+                                    int iEarlyExitCode;
+                                    if (m_dictEarlyStops.TryGetValue(m_uiProcessId, out iEarlyExitCode))
+                                    {
+                                        m_iExitCode = iEarlyExitCode;
+                                        m_mrEvent.Set();
+                                    }
+
+                                    m_dictEarlyStops.Clear();
                                 }
 
                                 // Wait for the process to exit
@@ -402,7 +428,11 @@ namespace GarsaNex.OptimizerMechanism
             {
                 ManagementBaseObject mbInvokeParam = (ManagementBaseObject)eaeArgs.NewEvent;
 
-                if ((uint)mbInvokeParam.Properties["ProcessId"].Value == m_uiProcessId)
+                if (!m_bProcessIdSet)
+                {
+                    m_dictEarlyStops[(uint)mbInvokeParam.Properties["ProcessId"].Value] = (int)(uint)mbInvokeParam.Properties["ExitStatus"].Value;
+                }
+                else if ((uint)mbInvokeParam.Properties["ProcessId"].Value == m_uiProcessId)
                 {
                     // Get the exit status
                     m_iExitCode = (int)(uint)mbInvokeParam.Properties["ExitStatus"].Value;
