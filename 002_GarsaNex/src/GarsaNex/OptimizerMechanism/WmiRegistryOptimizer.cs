@@ -270,7 +270,7 @@ namespace GarsaNex.OptimizerMechanism
 
                 //3. Set method name and paremeter name for the method 
                 string strMethodName = "SetStringValue";
-                string strParamName = "";
+                string strParamName = "sValue";
                 if (!string.IsNullOrEmpty(strValType))
                 {
                     // An unrecognized type leaves both the method name and the parameter name
@@ -523,7 +523,7 @@ namespace GarsaNex.OptimizerMechanism
             bool bSkipHkuKey;
             // A missing or unparsable skipForHku value becomes false, so the default-user copy
             // then runs.
-            bool.TryParse(dtInParams[RegistryParams.skipForHku.ToString()], out bSkipHkuKey);
+            bool.TryParse(dtInParams.TryGetValue(RegistryParams.skipForHku.ToString(), out string strSkipHku) ? strSkipHku : null, out bSkipHkuKey);
 
 
             switch (methode)
