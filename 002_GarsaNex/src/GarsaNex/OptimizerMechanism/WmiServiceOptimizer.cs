@@ -102,9 +102,14 @@ namespace GarsaNex.OptimizerMechanism
                 // any case is rewritten to that name.
                 if (st.ToUpper() == "AUTO") { st = ServiceStartMode.Automatic.ToString(); }
                 _Logger.Logger.Write(String.Format("changing the start mode of service {0} to {1}{2}", strServiceName, st, (m_strMachineName == ".") ? m_strMachineName : " at remote server " + m_strMachineName + "."));
-                // The return code is ignored; if the connection failed, the object lookup below
-                // throws and the catch reports the error.
-                Connect(strServiceName);
+                // If the connection failed, the scope may still hold an earlier path, so stop here.
+                int iConnect = Connect(strServiceName);
+                if (iConnect != 0)
+                {
+                    strErrorMessage = OptimizationManager.ModuleName + " Failed to change start mode of service " + strServiceName + " to " + st + ".";
+                    iErrorCode = iConnect;
+                    return false;
+                }
 
                 ManagementObject mo = new ManagementObject(m_msConnection, m_msConnection.Path, new ObjectGetOptions());
 
