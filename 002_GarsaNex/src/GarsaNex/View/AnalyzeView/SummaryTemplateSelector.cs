@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using GarsaNex.ViewModel.AnalyzeViewModel;
@@ -95,10 +96,16 @@ namespace GarsaNex.View.AnalyzeView
 
             if (summary == null)
                 return TemplateNone;
-            // Only an exact empty string selects TemplateNone. A null Result and every non-empty
-            // Result both reach TemplateMandatory.
+            // Only an exact empty string selects TemplateNone. GOOD, Optional and Recommended select
+            // their own templates; a null Result and any other Result reach TemplateMandatory.
             if (summary.Result == string.Empty)
                 return TemplateNone;
+            if (string.Equals(summary.Result, "GOOD", StringComparison.OrdinalIgnoreCase))
+                return TemplateGood;
+            if (string.Equals(summary.Result, "Optional", StringComparison.OrdinalIgnoreCase))
+                return TemplateOptional;
+            if (string.Equals(summary.Result, "Recommended", StringComparison.OrdinalIgnoreCase))
+                return TemplateRecommended;
             return TemplateMandatory;
         }
         #endregion
