@@ -63,6 +63,7 @@ namespace GarsaNex.View.Configuration
         private int RecursionFind_New(ItemCollection collection)
         {
             int iCount = 0;
+            TreeViewItem parentItem = StepItem;
             foreach (var treeViewItem in collection)
             {
                 if (StepItem.ItemContainerGenerator.ContainerFromItem(treeViewItem) is TreeViewItem subItem)
@@ -72,6 +73,7 @@ namespace GarsaNex.View.Configuration
                         StepItem = subItem;
                         subItem.Visibility = Visibility.Collapsed;
                         iCount = RecursionFind_New(subItem.Items);
+                        StepItem = parentItem;
                     }
                 }
             }
