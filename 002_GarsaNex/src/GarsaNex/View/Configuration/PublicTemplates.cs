@@ -302,6 +302,11 @@ namespace GarsaNex.View.Configuration
 
             // Display change logs
 
+            if (e.Error != null)
+            {
+                return;
+            }
+
             Dictionary<String, List<ChangeLog>> templateChangeLogKVP = e.Result as Dictionary<String, List<ChangeLog>>;
             String templateId = dataContext.SelectedPublicTemplate.TemplateInfo.Id;
 
