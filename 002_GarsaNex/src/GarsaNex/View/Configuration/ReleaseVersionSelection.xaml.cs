@@ -18,7 +18,7 @@ namespace GarsaNex.View.Configuration
 		ReleaseVersionSelectionModel viewModel;
 		/// <summary>
 		/// Starts at 0, which is neither member. If the window is closed any way other than OK,
-		/// Cancel or a failed move, ShowDialog returns 0 and GetResult treats it as not cancelled.
+		/// Cancel or a failed move, ShowDialog returns 0 and GetResult treats it as cancelled.
 		/// </summary>
 		WindowAction _userAction;
         public enum WindowAction
@@ -183,7 +183,7 @@ namespace GarsaNex.View.Configuration
         /// </summary>
         public String GetResult()
         {
-            if (_userAction == WindowAction.OSSELECTION_CANCEL)
+            if (_userAction != WindowAction.OSSELECTION_OK)
                 return this.viewModel.OriginalValue;
 
             return this.viewModel.GetSelectedReleaseVersionList();
