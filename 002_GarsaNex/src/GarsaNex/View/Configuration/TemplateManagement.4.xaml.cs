@@ -262,10 +262,13 @@ namespace GarsaNex.View.Configuration
                 {
                     if (!txtless.Text.Equals(""))
                     {
-                        // Throws if the text is not a whole number within the Int64 range; nothing
-                        // in this handler catches it. The value is stored before the name check,
+                        // Text that is not a whole number within the Int64 range is ignored.
+                        // The value is stored before the name check,
                         // so it is kept even when the box is then cleared.
-                        less = Convert.ToInt64(txtless.Text);
+                        long lLessValue;
+                        if (!Int64.TryParse(txtless.Text, out lLessValue))
+                            return;
+                        less = lLessValue;
 
                         // A step's parameters are only saved once it has a name. Clearing the text
                         // runs while the box still has focus, so this handler re-enters through
@@ -320,7 +323,10 @@ namespace GarsaNex.View.Configuration
                 {
                     if (!txtgreater.Text.Equals(""))
                     {
-                        greater = Convert.ToInt64(txtgreater.Text);
+                        long lGreaterValue;
+                        if (!Int64.TryParse(txtgreater.Text, out lGreaterValue))
+                            return;
+                        greater = lGreaterValue;
 
                         if (this.txtaddStepName.Text.Equals(""))
                         {
