@@ -466,9 +466,9 @@ namespace GarsaNex.View.Configuration
                 btnActionParamSet.IsEnabled = true;
                 btnAddStepClear.IsEnabled = true;
 
-                // The step can be added on its own only when it already has an action and the page
-                // is not adding into a template.
-                if (flagAddActionIsExist && !flagAddInTemplate)
+                // The step can be added only when it already has an action and the page
+                // is adding into a template.
+                if (flagAddActionIsExist && flagAddInTemplate)
                 {
                     btnAddStep.IsEnabled = true;
                 }
