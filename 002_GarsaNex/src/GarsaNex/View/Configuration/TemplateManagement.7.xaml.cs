@@ -28,9 +28,10 @@ namespace GarsaNex.View.Configuration
         /// <summary>
         /// Checks the parameter controls for the given action type and collects them into a
         /// key/value dictionary. It then writes that into the step XML through FillStepParams and
-        /// refreshes the preview. Returns false only when a required text or selection is empty;
-        /// btnAddStep is then disabled and flagAddActionIsExist is cleared. It returns true for a
-        /// null type, no action combo selection, an unknown type or command, or a caught exception.
+        /// refreshes the preview. Returns false when a required text or selection is empty, in
+        /// which case btnAddStep is disabled and flagAddActionIsExist is cleared, or after a caught
+        /// exception. It returns true for a null type, no action combo selection, or an unknown
+        /// type or command.
         /// An unknown type or command leaves the step XML and the preview as they were.
         /// </summary>
         bool validateTypeDetails(string type)
@@ -167,10 +168,9 @@ namespace GarsaNex.View.Configuration
                                                 var regTypeValue = (from c in gridActionParam.Children.Cast<UIElement>().OfType<ComboBox>()
                                                                     where Grid.GetRow(c) == 4
                                                                     select c).First();
-                                                // A row-4 combo with no selection throws here when
-                                                // Content is read on the null cast result. That case
-                                                // ends in the catch, not in the empty check below.
-                                                var regValueType = ((ComboBoxItem)regTypeValue.SelectedItem).Content.ToString();
+                                                // A row-4 combo with no selection gives an empty
+                                                // value type, which fails in the empty check below.
+                                                var regValueType = regTypeValue.SelectedItem != null ? ((ComboBoxItem)regTypeValue.SelectedItem).Content.ToString() : string.Empty;
                                                 if (regValueType != null)
                                                 {
                                                     if (regValueType == string.Empty)
@@ -514,10 +514,10 @@ namespace GarsaNex.View.Configuration
             }
             catch (Exception Ex)
             {
-                // The error is only shown. Execution then reaches the final return, so the caller
-                // gets true after any exception, including a missing grid control or an empty
-                // combo selection.
+                // The error is shown and the caller gets false after any exception, including a
+                // missing grid control.
                 System.Windows.Forms.MessageBox.Show(Ex.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                return false;
             }
             return true;
         }
