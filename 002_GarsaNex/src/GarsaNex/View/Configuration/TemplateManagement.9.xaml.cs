@@ -165,9 +165,9 @@ namespace GarsaNex.View.Configuration {
                     addStepRunOnOsAttr = addStepOSNode.Attributes["osReleaseId"];
                 }
 
-                addStepRunOnOsAttr = xmlDocAddStep.CreateAttribute("osReleaseId");
-                if (addStepRunOnOsAttr != null)
+                if (addStepRunOnOsAttr == null)
                 {
+                        addStepRunOnOsAttr = xmlDocAddStep.CreateAttribute("osReleaseId");
                         string runOsAttrValue = String.Empty;
                         
                         addStepRunOnOsAttr.Value = runOsAttrValue;
@@ -194,9 +194,10 @@ namespace GarsaNex.View.Configuration {
                     {
                         return;
                     }
-                    // The cast requires the tree selection to be a Step.
-                    var step = (Step)treeViewTemplate.SelectedItem;
-                    step.IsChanged = true;
+                    // Only a Step selected in the tree is marked changed.
+                    var step = treeViewTemplate.SelectedItem as Step;
+                    if (step != null)
+                        step.IsChanged = true;
                     SetStep();
                     
                 }
