@@ -737,9 +737,12 @@ namespace GarsaNex.View.Configuration
                     // Reset the treeview selection
                     selectedProperties.Clear();
                     // Selection and expansion state is recorded before Groups is cleared, because
-                    // clearing replaces all the tree item objects; Groups[0] throws if there are
+                    // clearing replaces all the tree item objects; nothing is recorded if there are
                     // no groups.
-                    FlattenPropertiesTree(Groups[0]);
+                    if (Groups.Count > 0)
+                    {
+                        FlattenPropertiesTree(Groups[0]);
+                    }
                     Groups.Clear();
                     // Ids start at 1 on every rebuild, as in FillTemplateTreeview, so the XML and
                     // the tree agree.
