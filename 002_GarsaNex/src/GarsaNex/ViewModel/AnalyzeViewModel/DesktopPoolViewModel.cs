@@ -316,7 +316,7 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
 
 				// Only a changed password is encrypted, so the already encrypted stored value is
 				// not encrypted twice.
-				if (!_tempPassword.Equals(_dpModel.Password))
+				if (_tempPassword != null && !_tempPassword.Equals(_dpModel.Password))
 				{
 					_tempPassword = CryptoProvider.Instance.Encrypt(_tempPassword);
 				}
