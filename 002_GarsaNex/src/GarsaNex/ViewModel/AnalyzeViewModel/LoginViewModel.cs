@@ -728,7 +728,7 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
                 {
                     _isLogin = false;
                     StackConnect = Visibility.Collapsed;
-                    ConnectionProgress.Stop();
+                    _window.Dispatcher.Invoke(new Action(() => ConnectionProgress.Stop()));
                 }
             }
 
