@@ -321,7 +321,7 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
                 // Leaving edit mode happens before this check, so a save with no changes still
                 // returns the UI to "Edit Settings". Names are compared ignoring case and
                 // passwords exactly.
-                if (_RootModel.UserName.ToLower().Equals(_tempUName.ToLower()) && _RootModel.Password.Equals(_tempPassword))
+                if (string.Equals(_RootModel.UserName, _tempUName, StringComparison.CurrentCultureIgnoreCase) && string.Equals(_RootModel.Password, _tempPassword))
                 {
                     return;
                 }
