@@ -268,8 +268,8 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
         }
         
         /// <summary>
-        /// The rebuilt list no longer contains "Default Template", so the first embedded template
-        /// becomes selected.
+        /// The rebuilt list starts with "Default Template", followed by the embedded templates, and
+        /// its first entry becomes selected.
         /// </summary>
         public void RefreshTemplate(object obj)
         {
@@ -277,6 +277,7 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
             {
                 TemplateCollection.Clear();
             }
+            TemplateCollection.Add("Default Template");
             foreach (string item in TemplateCollectionManager.GetEmbeddedTemplateNames())
             {
                 TemplateCollection.Add(item);
