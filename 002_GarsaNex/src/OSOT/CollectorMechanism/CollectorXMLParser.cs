@@ -283,6 +283,7 @@ namespace OSOT.CollectorMechanism
                                             {
                                                 strLogMessage = "";
                                             }
+                                            isErrorNeeded = true;
                                             break;
                                         }
                                     }
