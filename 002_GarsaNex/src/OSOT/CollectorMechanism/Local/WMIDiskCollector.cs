@@ -29,6 +29,10 @@ namespace OSOT.CollectorMechanism.Local
             List<double> diskSpaceNumbers = new List<double>();
             foreach (ManagementObject o in _searcher.Get())
             {
+                if (o["Size"] == null) // no media, e.g. an empty card reader
+                {
+                    continue;
+                }
                 var caption = o["Caption"].ToString();
                 var size = Convert.ToDouble(o["Size"].ToString());
                 var diskSpaceFormat = "0.00 GB";
