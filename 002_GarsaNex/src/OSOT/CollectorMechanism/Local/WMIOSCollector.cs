@@ -30,7 +30,7 @@ namespace OSOT.CollectorMechanism.Local
                     // are returned, Result stays unchanged and the call still succeeds.
                     foreach (ManagementObject o in _searcher.Get())
                     {
-                        Result = o[attributeToCollect].ToString();
+                        Result = System.Convert.ToString(o[attributeToCollect]);
                     }
                     ret = true;
                 }
