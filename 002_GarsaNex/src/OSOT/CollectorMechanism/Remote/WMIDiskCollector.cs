@@ -32,7 +32,7 @@ namespace OSOT.CollectorMechanism.Remote
             foreach (ManagementObject _managementObject in _searcher.Get())
             {
                 string Caption = _managementObject["Caption"].ToString();
-                double size = Convert.ToDouble(_managementObject["Size"].ToString());
+                double size = Convert.ToDouble(_managementObject["Size"]);
                 string conversionMode = "0.00 GB";
                 // Thresholds are strict, so exactly 1073741824 bytes is shown as 1024.00 MB.
                 if (size > 1073741824.0)
