@@ -50,6 +50,11 @@ namespace OSOT.CollectorMechanism.Remote
                 _errorMessage = e.Message;
                 _isConnected = false;
             }
+            catch (System.Runtime.InteropServices.COMException e)
+            {
+                _errorMessage = e.Message;
+                _isConnected = false;
+            }
         }
 
         /// <summary>
@@ -64,7 +69,7 @@ namespace OSOT.CollectorMechanism.Remote
                 {
                     foreach (ManagementObject _managementObject in _searcher.Get())
                     {
-                        Result = _managementObject[attributeToCollect].ToString();
+                        Result = System.Convert.ToString(_managementObject[attributeToCollect]);
                     }
                     return true;
                 }
