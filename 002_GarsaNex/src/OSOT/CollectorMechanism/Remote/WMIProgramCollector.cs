@@ -21,12 +21,11 @@ namespace OSOT.CollectorMechanism.Remote
             // Backslashes and single quotes are escaped so the name fits inside the quoted key of
             // the object path. Example: O'Brien Tool becomes O\'Brien Tool.
             string escapedProgramName = (null == programName) ? null : programName.Replace("\\", "\\\\").Replace("'", "\\'");
-            string winMGMTPath = string.Format("Win32_Product.Name='{0}'", escapedProgramName);
+            string winMGMTPath = string.Format("SELECT Version FROM Win32_Product WHERE Name='{0}'", escapedProgramName);
             _Logger.Logger.Write(_Logger.LogLevel.Debug, "WMI Query [" + winMGMTPath + "]");
-            // The path names no server or namespace, so the local default namespace is used. The
-            // object binds when Version is first read, so a missing product surfaces in the catch
-            // below.
-            using (ManagementObject queryVersion = new ManagementObject(new ManagementPath(winMGMTPath)))
+            // The query names no server or namespace, so the local default namespace is used. A
+            // missing product yields no object and is reported below.
+            using (ManagementObject queryVersion = FindProduct(winMGMTPath))
             {
                 if (queryVersion != null)
                 {
@@ -50,6 +49,26 @@ namespace OSOT.CollectorMechanism.Remote
                 }
             }
             return retVal;
+        }
+
+        private static ManagementObject FindProduct(string query)
+        {
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection products = searcher.Get())
+                {
+                    foreach (ManagementObject product in products)
+                    {
+                        return product;
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                _Logger.Logger.Write(ex);
+            }
+            return null;
         }
     }
 }
