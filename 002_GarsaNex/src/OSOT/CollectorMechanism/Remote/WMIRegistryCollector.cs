@@ -288,6 +288,7 @@ namespace OSOT.CollectorMechanism.Remote
                 int returnValue = LogonUser(_parameters.UserName, _parameters.Domain, _Common.CryptoProvider.Instance.Decrypt(_parameters.Password), LOGON32_LOGON_NEW_CREDENTIALS, LOGON32_PROVIDER_DEFAULT, ref ptokenHandle);
                 if (returnValue != 0)
                 {
+                    try
                     {
                         WindowsIdentity _wi = new WindowsIdentity(ptokenHandle);
                         WindowsImpersonationContext _wif = _wi.Impersonate();
@@ -360,9 +361,18 @@ namespace OSOT.CollectorMechanism.Remote
                             if (ptokenHandle != IntPtr.Zero)
                             {
                                 CloseHandle(ptokenHandle); //close the resulting token.
+                                ptokenHandle = IntPtr.Zero;
                             }
                             RevertToSelf();
                         }
+                    }
+                    finally
+                    {
+                        if (ptokenHandle != IntPtr.Zero)
+                        {
+                            CloseHandle(ptokenHandle);
+                        }
+                        RevertToSelf();
                     }
                 }
 
@@ -447,6 +457,7 @@ namespace OSOT.CollectorMechanism.Remote
 
                     if (_wif != null)
                     {
+                        try
                         {
 
                             Microsoft.Win32.RegistryKey remoteBaseRegKey = RegistryKey.OpenRemoteBaseKey(rhType, _parameters.ServerName);
@@ -476,6 +487,15 @@ namespace OSOT.CollectorMechanism.Remote
                             if (ptokenHandle != IntPtr.Zero)
                             {
                                 CloseHandle(ptokenHandle); //close the resulting token.
+                                ptokenHandle = IntPtr.Zero;
+                            }
+                            RevertToSelf();
+                        }
+                        finally
+                        {
+                            if (ptokenHandle != IntPtr.Zero)
+                            {
+                                CloseHandle(ptokenHandle);
                             }
                             RevertToSelf();
                         }
@@ -572,13 +592,13 @@ namespace OSOT.CollectorMechanism.Remote
 
                    try
                     {
-                        strResult = outParams["sValue"].ToString();
+                        strResult = RegValueToString(outParams["sValue"]);
                     }
                     catch
                     {
                         try
                         {
-                            strResult = outParams["uValue"].ToString();
+                            strResult = RegValueToString(outParams["uValue"]);
                         }
                         catch (System.SystemException ex)
                         {
@@ -606,6 +626,21 @@ namespace OSOT.CollectorMechanism.Remote
 
             }
             return true;
+        }
+
+        /// <summary>
+        /// Converts a StdRegProv output value to text as the local collector does: bytes as
+        /// uppercase hex digits, multi-strings joined with spaces.
+        /// </summary>
+        private static string RegValueToString(object value)
+        {
+            byte[] bytes = value as byte[];
+            if (null != bytes)
+                return BitConverter.ToString(bytes).Replace("-", "");
+            string[] strings = value as string[];
+            if (null != strings)
+                return string.Join(" ", strings);
+            return value.ToString();
         }
 
         /// <summary>
@@ -641,8 +676,8 @@ namespace OSOT.CollectorMechanism.Remote
         }
 
         /// <summary>
-        /// Every branch returns, so only the first segment is examined. Only the short root names
-        /// are matched; long names such as HKEY_USERS and unknown roots give HKEY_LOCAL_MACHINE.
+        /// Every branch returns, so only the first segment is examined. Short and long root names
+        /// are matched; unknown roots give HKEY_LOCAL_MACHINE.
         /// </summary>
         public BaseKey GetBaseKeyFromPath(string strKeyPath)
         {
@@ -654,11 +689,13 @@ namespace OSOT.CollectorMechanism.Remote
                 switch (partialKeyPath.ToUpper())
                 {
                     case "HKCR":
+                    case "HKEY_CLASSES_ROOT":
                         {
                             return BaseKey.HKEY_CLASSES_ROOT;
 
                         }
                     case "HKCU":
+                    case "HKEY_CURRENT_USER":
                         {
                             return BaseKey.HKEY_CURRENT_USER;
                         }
@@ -667,10 +704,12 @@ namespace OSOT.CollectorMechanism.Remote
                             return BaseKey.HKEY_LOCAL_MACHINE;
                         }
                     case "HKU":
+                    case "HKEY_USERS":
                         {
                             return BaseKey.HKEY_USERS;
                         }
                     case "HKCC":
+                    case "HKEY_CURRENT_CONFIG":
                         {
                             return BaseKey.HKEY_CURRENT_CONFIG;
                         }
