@@ -150,13 +150,16 @@ namespace _Logger
 
                 // The file is reopened in append mode for each entry, so no handle stays open
                 // between writes.
-                using (StreamWriter objLogFile = new StreamWriter(LogFilePath, true))
+                lock (m_objLogWriterLock)
                 {
-                    LogEntry objLogEntry = new LogEntry(eLogEntryLevel, objMessage);
+                    using (StreamWriter objLogFile = new StreamWriter(LogFilePath, true))
+                    {
+                        LogEntry objLogEntry = new LogEntry(eLogEntryLevel, objMessage);
 
-                    objLogFile.WriteLine(objLogEntry);
-                    objLogFile.Flush();
-                    objLogFile.Close();
+                        objLogFile.WriteLine(objLogEntry);
+                        objLogFile.Flush();
+                        objLogFile.Close();
+                    }
                 }
             }
             catch
