@@ -58,7 +58,7 @@ namespace GarsaNex.Model.AnalyzeModel
             {
                 public bool Equals(InventoryBaseModel lhs, InventoryBaseModel rhs)
                 {
-                    return lhs.Id.Equals(rhs.Id);
+                    return string.Equals(lhs.Id, rhs.Id);
                 }
 
                 public int GetHashCode(InventoryBaseModel host)
