@@ -370,9 +370,9 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
                     return;
                 }
                 Img = new BitmapImage(new Uri("pack://application:,,,/GarsaNex;component/Images/edit.ico"));
-                // Throws if no password was ever staged. An unchanged value is already encrypted
-                // and is kept as it is.
-                if (_tempPassword.Equals(_VMModel.Password) == false)
+                // A password that was never staged stays empty. An unchanged value is already
+                // encrypted and is kept as it is.
+                if (_tempPassword != null && _tempPassword.Equals(_VMModel.Password) == false)
                 {
                     _tempPassword = CryptoProvider.Instance.Encrypt(_tempPassword);
                 }
