@@ -287,7 +287,7 @@ namespace GarsaNex.OptimizerMechanism
 
                     // Get WMI Create method
                     using (ManagementClass managementClass
-                        = new ManagementClass(m_msConnection, new ManagementPath("CMIV2:Win32_Process"), new ObjectGetOptions()))
+                        = new ManagementClass(m_msConnection, new ManagementPath("CIMV2:Win32_Process"), new ObjectGetOptions()))
                     {
                         ManagementBaseObject inParams = managementClass.GetMethodParameters(MethodName.Create.ToString());
 
@@ -299,7 +299,7 @@ namespace GarsaNex.OptimizerMechanism
 
                             // Setting winooow visibilty option.
                             using (ManagementClass startupInfo = new ManagementClass(
-                            m_msConnection, new ManagementPath("CMIV2:Win32_ProcessStartup"), new ObjectGetOptions()))
+                            m_msConnection, new ManagementPath("CIMV2:Win32_ProcessStartup"), new ObjectGetOptions()))
                             {
                                 if (IsShowExecutingWindow(strCommand)) // For long running commands only
                                 {
