@@ -26,15 +26,15 @@ namespace GarsaNex.OptimizerMechanism
         /// <summary>
         /// LGPO.exe is not part of Windows; it has to be placed in System32 first.
         /// </summary>
-        private static string LpgoPath => Path.Combine(Environment.SystemDirectory, "LGPO.exe");
+        private static string LgpoPath => Path.Combine(Environment.SystemDirectory, "LGPO.exe");
 
         public bool Execute()
         {
             try
             {
-                if (!File.Exists(LpgoPath))
+                if (!File.Exists(LgpoPath))
                 {
-                    _Logger.Logger.Write(_Logger.LogLevel.Error, "LGPO.exe not found at " + LpgoPath + " location. Cannot refresh GP settings");
+                    _Logger.Logger.Write(_Logger.LogLevel.Error, "LGPO.exe not found at " + LgpoPath + " location. Cannot refresh GP settings");
                     return false;
                 }
 
@@ -65,10 +65,10 @@ namespace GarsaNex.OptimizerMechanism
         {
             var p = new Process();
 
-            if (!File.Exists(LpgoPath))
+            if (!File.Exists(LgpoPath))
                 return;
 
-            p.StartInfo.FileName = LpgoPath;
+            p.StartInfo.FileName = LgpoPath;
             p.StartInfo.Arguments = target + "\"" + polPath + "\"";
             p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             p.StartInfo.CreateNoWindow = true;
