@@ -84,12 +84,12 @@ namespace GarsaNex.DataAccess
             {
                 DesktopPoolModel pool = new DesktopPoolModel();
 
-                pool.No = Convert.ToInt32(GetPowershellProperty(psObj, "pool"));
                 pool.Id = GetPowershellProperty(psObj, "pool_id");
 
                 //take care of empty objects
                 if (!pool.Id.Equals(""))
                 {
+                    pool.No = Convert.ToInt32(GetPowershellProperty(psObj, "pool"));
                     pool.DisplayName = GetPowershellProperty(psObj, "displayName");
                     _Logger.Logger.Write("Display Name:" + pool.DisplayName);
                     pool.VCenterId = GetPowershellProperty(psObj, "vc_id");
