@@ -7,6 +7,7 @@ using GarsaNex.BackgroundWorkerTP;
 using GarsaNex.Common;
 using GarsaNex.DataAccess;
 using GarsaNex.Model.AnalyzeModel;
+using GarsaNex.Model.Common;
 using GarsaNex.ViewModel.AnalyzeViewModel;
 using GarsaNex.VMCommunication;
 using VMware.Vim;
@@ -118,6 +119,18 @@ namespace GarsaNex.Tests
                 Assert.Contains("COMPLETEDTASKS:3", reports);
             }
             GC.KeepAlive(colleague);
+        }
+
+        [Fact]
+        public void TemplateTree_ListsAStepAddedToAGroup()
+        {
+            TemplateDataProvider provider = TemplateDataProvider.Instance;
+            provider._templateDoc = TestEnvironment.Xml("<sequence><group name='G' description='' id='1'/></sequence>");
+            provider.AddStep(new Step("2", "Spooler", "d", "Services", "*", "Security", "Recommended", "*", "*", new ServiceAction("Service", "Spooler", "Disabled")), "1");
+
+            Step step = Assert.IsType<Step>(Assert.Single(provider.GetChildNodes("1")));
+            Assert.Equal("Recommended", step.UseCaseLevel);
+            Assert.Equal("Disabled", ((ServiceAction)step.ActionParam).StartMode);
         }
     }
 }

@@ -637,6 +637,14 @@ namespace GarsaNex.DataAccess
                             newStepCategory.Value = addStep.Category;
                             XmlAttribute newStepRunonOs = _templateDoc.CreateAttribute("runOnOs");
                             newStepRunonOs.Value = addStep.RunonOS;
+                            XmlAttribute newStepUseCaseCategory = _templateDoc.CreateAttribute("useCaseCategory");
+                            newStepUseCaseCategory.Value = addStep.UseCaseCategory;
+                            XmlAttribute newStepUseCaseLevel = _templateDoc.CreateAttribute("useCaseLevel");
+                            newStepUseCaseLevel.Value = addStep.UseCaseLevel;
+                            XmlAttribute newStepOsReleaseId = _templateDoc.CreateAttribute("osReleaseId");
+                            newStepOsReleaseId.Value = addStep.OsReleaseId;
+                            XmlAttribute newStepOsEdition = _templateDoc.CreateAttribute("osEdition");
+                            newStepOsEdition.Value = addStep.OsEdition;
                             XmlAttribute newStepId = _templateDoc.CreateAttribute("id");
                             newStepId.Value = addStep.Id;
 
@@ -644,6 +652,10 @@ namespace GarsaNex.DataAccess
                             newStepNode.Attributes.Append(newStepDescription);
                             newStepNode.Attributes.Append(newStepCategory);
                             newStepNode.Attributes.Append(newStepRunonOs);
+                            newStepNode.Attributes.Append(newStepUseCaseCategory);
+                            newStepNode.Attributes.Append(newStepUseCaseLevel);
+                            newStepNode.Attributes.Append(newStepOsReleaseId);
+                            newStepNode.Attributes.Append(newStepOsEdition);
                             newStepNode.Attributes.Append(newStepId);
 
 
