@@ -39,13 +39,13 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
         }
 
         /// <summary>
-        /// The increase command lowers the value, with a floor of 5.
+        /// The increase command raises the value, with a ceiling of 10.
         /// </summary>
         private void NumIncreaseClick()
         {
-            if (NumValue > 5)
+            if (NumValue < 10)
             {
-                NumValue -= 1;
+                NumValue += 1;
             }
         }
 
@@ -67,13 +67,13 @@ namespace GarsaNex.ViewModel.AnalyzeViewModel
         }
 
         /// <summary>
-        /// The decrease command raises the value, with a ceiling of 10.
+        /// The decrease command lowers the value, with a floor of 5.
         /// </summary>
         private void NumDecreaseClick()
         {
-            if (NumValue < 10)
+            if (NumValue > 5)
             {
-                NumValue += 1;
+                NumValue -= 1;
             }
         }
 
