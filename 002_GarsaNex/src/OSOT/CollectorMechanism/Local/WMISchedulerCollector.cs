@@ -23,12 +23,11 @@ namespace OSOT.CollectorMechanism.Local
             }
         }
 
-        public WMISchedulerCollector(string strServerName, string strUserName, string strDomain)
+        public WMISchedulerCollector(string strServerName, string strUserName, string strDomain, string strPassword)
         {
             try
             {
-                // The domain string is passed for both the account domain and the password.
-                _tskService = new TaskService(strServerName, strUserName, strDomain, strDomain, false);
+                _tskService = new TaskService(strServerName, strUserName, strDomain, strPassword, false);
             }
             catch (Exception ex)
             {
