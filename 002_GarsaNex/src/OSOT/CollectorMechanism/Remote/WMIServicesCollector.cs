@@ -58,7 +58,7 @@ namespace OSOT.CollectorMechanism.Remote
                 }
 
                 Logger.Write(LogLevel.Debug, "[WMIServicesCollector::Collect] Collecting attribute [" + strAttributeToBeCollected + "] for service " + strServiceName);
-                bool bSuccess = true;
+                bool bSuccess = false;
 
                 // Backslashes and single quotes are escaped so the name stays inside the quoted
                 // WQL literal; null becomes an empty name.
@@ -67,7 +67,7 @@ namespace OSOT.CollectorMechanism.Remote
 
                 ManagementObjectSearcher queryResult = new ManagementObjectSearcher(this._connectionScope, getPropertyQuery);
 
-                // When no service matches, the loop never runs: the result is true and strResult
+                // When no service matches, the loop never runs: the result is false and strResult
                 // is left unchanged.
                 foreach (ManagementObject currQueryResult in queryResult.Get())
                 {
@@ -78,6 +78,7 @@ namespace OSOT.CollectorMechanism.Remote
                             // A null property value makes ToString throw, which is reported as a
                             // failed attribute.
                             strResult = currQueryResult[strAttributeToBeCollected].ToString();
+                            bSuccess = true;
                         }
                         catch (Exception e)
                         {
