@@ -44,7 +44,7 @@ namespace OSOT.CollectorMechanism.Remote
         public override IAbstractServicesCollector CreateServiceCollector()
         {
             Logger.Write(LogLevel.Debug, "[WMICollectorFactory::CreateServiceCollector] Creating service collector object");
-            // Service, registry and scheduler collectors get the remote credentials; the OS, disk
+            // Service, registry, scheduler and OS collectors get the remote credentials; the disk
             // and program collectors are made without them.
             return new WMIServicesCollector(this.serverName, this.userName, this.domainName, this.password);
 
@@ -66,7 +66,7 @@ namespace OSOT.CollectorMechanism.Remote
         public override IAbstractOSCollector CreateOSCollector()
         {
             Logger.Write(LogLevel.Debug, "[WMICollectorFactory::CreateSchedulerCollector] Creating scheduler collector object");
-            return new WMIOSCollector();
+            return new WMIOSCollector(this.serverName, this.userName, this.password, this.domainName);
         }
 
         public override IAbstractDiskCollector CreateDiskCollector()
